@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Player : MonoBehaviour {
+    public bool isProfessor { get; private set; }
+
+    private void Start() {
+        isProfessor = true;
+    }
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Zenroro.RequestRerouting.Runtime.Components
+{
+    public sealed class HeaderDrag : UIBehaviour,
+        IPointerDownHandler, IDragHandler
+    {
+        [SerializeField]
+        private RectTransform m_targetWindow;
+
+        private Canvas _canvas;
+        private Vector3 _dragOffset;
+
+        protected override void Awake()
+        {
+            _canvas = GetComponentInParent<Canvas>();
+        }
+
+        public void OnPointerDown(PointerEventData eventData)
+        {
+            var pos = (Vector3)eventData.position;
+            // Storing the grab offset stops the window jumping its pivot onto the pointer when a
+            // drag begins.
+            _dragOffset = pos - m_targetWindow.position;
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            // Pointer position is in screen pixels, matching world position only on an overlay
+            // canvas.
+            var newMousePos = (Vector3)eventData.position - _dragOffset;
+
+            m_targetWindow.position = newMousePos;
+        }
+    }
+}

@@ -1,0 +1,96 @@
+// Stand-in for the Agora RTC SDK's enums that IAgoraRtcEngine.cs does not hold; not the real SDK.
+namespace Agora.Rtc
+{
+    public enum CHANNEL_PROFILE_TYPE
+    {
+        CHANNEL_PROFILE_COMMUNICATION = 0,
+        CHANNEL_PROFILE_LIVE_BROADCASTING = 1
+    }
+
+    public enum AUDIO_SCENARIO_TYPE
+    {
+        AUDIO_SCENARIO_DEFAULT = 0
+    }
+
+    public enum CLIENT_ROLE_TYPE
+    {
+        CLIENT_ROLE_BROADCASTER = 1,
+        CLIENT_ROLE_AUDIENCE = 2
+    }
+
+    public enum CLIENT_ROLE_CHANGE_FAILED_REASON
+    {
+        CLIENT_ROLE_CHANGE_FAILED_TOO_MANY_BROADCASTERS = 1
+    }
+
+    public enum CONNECTION_STATE_TYPE
+    {
+        CONNECTION_STATE_DISCONNECTED = 1,
+        CONNECTION_STATE_CONNECTED = 3
+    }
+
+    public enum CONNECTION_CHANGED_REASON_TYPE
+    {
+        CONNECTION_CHANGED_JOIN_SUCCESS = 1,
+        CONNECTION_CHANGED_LEAVE_CHANNEL = 5
+    }
+
+    public enum LOCAL_AUDIO_STREAM_STATE
+    {
+        LOCAL_AUDIO_STREAM_STATE_STOPPED = 0,
+        LOCAL_AUDIO_STREAM_STATE_RECORDING = 1
+    }
+
+    public enum LOCAL_AUDIO_STREAM_ERROR
+    {
+        LOCAL_AUDIO_STREAM_ERROR_OK = 0
+    }
+
+    public enum LOCAL_VIDEO_STREAM_STATE
+    {
+        LOCAL_VIDEO_STREAM_STATE_STOPPED = 0,
+        LOCAL_VIDEO_STREAM_STATE_CAPTURING = 1,
+        LOCAL_VIDEO_STREAM_STATE_ENCODING = 2
+    }
+
+    public enum LOCAL_VIDEO_STREAM_ERROR
+    {
+        LOCAL_VIDEO_STREAM_ERROR_OK = 0
+    }
+
+    public enum REMOTE_AUDIO_STATE
+    {
+        REMOTE_AUDIO_STATE_STOPPED = 0,
+        REMOTE_AUDIO_STATE_STARTING = 1
+    }
+
+    public enum REMOTE_AUDIO_STATE_REASON
+    {
+        REMOTE_AUDIO_REASON_REMOTE_MUTED = 5,
+        REMOTE_AUDIO_REASON_REMOTE_UNMUTED = 6
+    }
+
+    public enum REMOTE_VIDEO_STATE
+    {
+        REMOTE_VIDEO_STATE_STOPPED = 0,
+        REMOTE_VIDEO_STATE_STARTING = 1
+    }
+
+    public enum REMOTE_VIDEO_STATE_REASON
+    {
+        REMOTE_VIDEO_STATE_REASON_REMOTE_MUTED = 5,
+        REMOTE_VIDEO_STATE_REASON_REMOTE_UNMUTED = 6
+    }
+
+    public enum USER_OFFLINE_REASON_TYPE
+    {
+        USER_OFFLINE_QUIT = 0
+    }
+
+    public enum VIDEO_SOURCE_TYPE
+    {
+        VIDEO_SOURCE_CAMERA_PRIMARY = 0,
+        VIDEO_SOURCE_SCREEN_PRIMARY = 2,
+        VIDEO_SOURCE_REMOTE = 9
+    }
+}

@@ -187,7 +187,7 @@ public class ChatTabUI : UIBehaviour
         spawnedMessages.Add(spawned);
         
         // The wait lets the new entry size itself before the list layout is rebuilt.
-        await IEnumeratorAwaitExtensions.GetAwaiter(new WaitForSeconds(0.1f));
+        await new WaitForSeconds(0.1f);
         LayoutRebuilder.ForceRebuildLayoutImmediate(spawned.transform.parent.gameObject.GetComponent<RectTransform>());
 
         // Trimming happens only after the delay and removes one entry per print, so the list holds

@@ -6,6 +6,7 @@ public partial class CustomPlayerSpawner : SimulationBehaviour,IPlayerJoined, IP
 {
     
     [SerializeField]private NetworkObject playerPrefab;
+    [SerializeField]private Vector3[] spawnPoints;
     public bool debug = true;
 
     public void PlayerJoined(PlayerRef player)

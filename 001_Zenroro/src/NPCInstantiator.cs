@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ReadyPlayerMe.Core;
 using UnityEngine;
-using UnityEngine.Animations;
 
 /// <summary>
 /// Loads Ready Player Me avatars, parents them under a given transform and picks an animator

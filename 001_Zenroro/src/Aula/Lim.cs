@@ -59,16 +59,15 @@ namespace Aula
             _tokenSource?.Cancel();
             _tokenSource?.Dispose();
 
-            // The list stays locked for the whole action. Url and Video return at once, so only
+            // The list stays locked for the whole action. Document and Video return at once, so only
             // the image and audio downloads hold the lock.
             m_databaseUi.Lock();
             switch (media.Type)
             {
-                case MediaType.None: break;
+                case MediaType.Unknown: break;
                 // The file token is added with '?', so media URLs must not already carry a query
                 // string.
-                case MediaType.Url: Application.OpenURL($"{media.Url}?token={OnDemandRuntimeSettingsSO.GetFileTokenSafe()}"); break;
-                case MediaType.Collection: break;
+                case MediaType.Document: Application.OpenURL($"{media.Url}?token={OnDemandRuntimeSettingsSO.GetFileTokenSafe()}"); break;
                 case MediaType.Image: await DisplaySprite(media.Url); break;
                 case MediaType.Audio: await PlayAudio(media.Url); break;
                 case MediaType.Video: DisplayVideo(media.Url); break;

@@ -77,13 +77,15 @@ namespace Zenroro.OnDemand.Runtime.Components
 				return;
 			}
 
-			// Assumes m_databaseUi is assigned; it is not checked for null.
-			m_databaseUi.SetTarget(this);
 			LoadContentsAsync();
 		}
 
 		private async void LoadContentsAsync()
 		{
+			// Every load mode hands the list its target, so a list click reaches DoAction. Assumes
+			// m_databaseUi is assigned; it is not checked for null.
+			m_databaseUi.SetTarget(this);
+
 			// A load already in flight wins; repeated calls return here until it finishes and
 			// clears the token.
 			if (_token != null) return;

@@ -1,6 +1,5 @@
 #region
 
-using Zenroro.NetworkingCore;
 using Zenroro.ReadyPlayerMe;
 using Zenroro.SchoolMetaverse.StrutturaBase;
 using ValroMex.Scripts.Runtime;
@@ -16,6 +15,7 @@ namespace DaltaNia.Scripts
     public partial class PlayerController : MonoBehaviour
     {
         private CharacterController controller;
+        private Vector3 playerVelocity;
 
         private float gravityValue = -9.81f;
         private InputManager inputManager;

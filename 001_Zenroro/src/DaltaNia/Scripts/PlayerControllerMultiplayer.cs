@@ -4,15 +4,11 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenroro.ReadyPlayerMe;
-using Crest;
-using static Cinemachine.CinemachineBlendDefinition;
 using System.Linq;
 using DaltaNia.Scripts;
 using ValroMex.Scripts.Runtime;
 using System;
-using static Article;
 using UnityEngine.EventSystems;
-using EasyButtons;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
 
@@ -21,6 +17,7 @@ namespace DaltaNia.Scripts
     public partial class PlayerControllerMultiplayer : NetworkBehaviour, IPlayerLeft
     {
         CharacterController controller;
+        Vector3 playerVelocity;
         InputManager inputManager;
         Animator anim;
         private readonly static int AnimProp_Speed = Animator.StringToHash("Speed");

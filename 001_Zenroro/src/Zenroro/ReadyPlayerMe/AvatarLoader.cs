@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Zenroro.GameCore.HUD.Scripts;
 using Zenroro.Orientamento;
 using Zenroro.SchoolMetaverse.StrutturaBase;
 using Zenroro.SchoolMetaverse.Utility;

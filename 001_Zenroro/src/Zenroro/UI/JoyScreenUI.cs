@@ -32,6 +32,7 @@ namespace Zenroro.UI
         [SerializeField] private float m_maxRadius = 100f;
         private RectTransform _rectTransform = default;
         private RectTransform _joystick = default;
+        private Vector2 _originalJoystickPosition;
         private Vector2 _touchStartPos;
         public Vector2 Value { get; private set; } = Vector2.zero;
 
@@ -55,8 +56,7 @@ namespace Zenroro.UI
             _rectTransform = GetComponent<RectTransform>();
             _joystick = m_joystick.GetComponent<RectTransform>();
             m_joystickPivot.gameObject.SetActive(false);
-            // The resting anchored position is saved so OnTouchEnd can put the knob back;
-            // _originalJoystickPosition is not declared in this part of the class.
+            // The resting anchored position is saved so OnTouchEnd can put the knob back.
             _originalJoystickPosition = _joystick.anchoredPosition;
             m_joystick.color = m_normalColor; ;
 

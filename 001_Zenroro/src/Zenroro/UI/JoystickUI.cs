@@ -35,6 +35,7 @@ namespace Zenroro.UI
         [SerializeField] private float m_maxRadius = 100f;
         private RectTransform _rectTransform = default;
         private RectTransform _joystick = default;
+        private Vector2 _originalJoystickPosition;
         private Vector2 _touchStartPos;
         public Vector2 Value { get; private set; } = Vector2.zero;
 

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using Zenroro.Orientamento;
 using UnityEngine.SceneManagement;
+using Utility;
 
 namespace Zenroro.SchoolMetaverse.StrutturaBase.Loading
 {

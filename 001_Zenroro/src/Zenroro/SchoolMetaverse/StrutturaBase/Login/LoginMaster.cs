@@ -10,8 +10,6 @@ using UnityEngine.UI;
 using Zenroro.SchoolMetaverse;
 using Zenroro.SchoolMetaverse.Utility;
 using Zenroro.UrlSystem.Runtime.Utility;
-using Sockets;
-using Sockets.Enums;
 
 namespace Zenroro.SchoolMetaverse.StrutturaBase.Login
 {

@@ -31,9 +31,12 @@ public class StartTests
     public void IndicatorShowsFailureRetriesEverySecondAndEndsOnSuccess()
     {
         TestWorld.Start(loadLinks: false);
-        Links.TableUrl = "http://127.0.0.1:1/urls";
+        var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        silent.Start();
+        Links.TableUrl = $"http://127.0.0.1:{((System.Net.IPEndPoint)silent.LocalEndpoint).Port}/urls";
         Sprite connecting = TestWorld.Sprite("connecting"), ok = TestWorld.Sprite("ok"), failed = TestWorld.Sprite("failed");
         Image image = null;
+        Links.Initialize();
         EngineHost.Build(() =>
         {
             image = TestWorld.Add<Image>("Indicator");
@@ -43,10 +46,10 @@ public class StartTests
             EngineHost.SetField(starter, "m_connectionSucceededIcon", ok);
             EngineHost.SetField(starter, "m_connectionFailedIcon", failed);
         });
-        Links.Initialize();
-        EngineHost.RunFrames(2);
+        EngineHost.RunFrames(5);
         Assert.Same(connecting, image.sprite);
         Assert.NotEqual(Quaternion.identity, image.transform.localRotation);
+        silent.Stop();
 
         Assert.True(EngineHost.RunUntil(() => image.sprite == failed));
         float failedAt = Time.time;

@@ -239,7 +239,7 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Loading
                     {
                         if (bundle.Name == innerItem.Key)
                         {
-                            _bundleSize += float.Parse(bundle.Size);
+                            _bundleSize += SizeConverter.ConvertToByte(bundle.Size);
                             break;
                         }
                     }

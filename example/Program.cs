@@ -3,6 +3,7 @@
 // host runs frames and the game's log is printed. The stand-in school server must be running.
 //
 //   dotnet run --project example                      start, then stop at the login form
+//   dotnet run --project example -- requests          the request-retry library's example
 using System;
 using TMPro;
 using UnityEngine;
@@ -20,6 +21,7 @@ public static class Program
     {
         EngineHost.Reset("Boot");
         Links.TableUrl = Environment.GetEnvironmentVariable("ZENRORO_URL_TABLE") ?? Links.TableUrl;
+        if (args.Length > 0 && args[0] == "requests") return RequestsExample.Run(Links.TableUrl.Replace("urls", ""));
         EngineHost.RegisterScene("Startup", BuildStartup);
 
         bool bundles = false;

@@ -221,8 +221,8 @@ public class ChatManager : MonoBehaviour, IChatClientListener
     /// </summary>
     public void LeaveChannel(string channelName) {
         chatClient.Unsubscribe(new []{ channelName });
-        // Leaving the shown channel switches the send target to StaticSchoolData.name_scuola.
-        if (CurrentChannel == channelName) CurrentChannel = StaticSchoolData.name_scuola;
+        // Leaving the shown channel switches the send target to the school's channel (joined by id).
+        if (CurrentChannel == channelName) CurrentChannel = StaticSchoolData.id_scuola;
         Channels.Remove(channelName);
     }
 

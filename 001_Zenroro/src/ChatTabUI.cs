@@ -152,8 +152,8 @@ public class ChatTabUI : UIBehaviour
         // Private tabs have a null Channel, so CurrentChannel becomes null here.
         ChatManager.CurrentChannel = Channel;
 
-        // Private chat-only functionality
-        if (IsPrivateChat) ChatUI.PrivateChatUser = PrivateChatTargetUser;
+        // The private send target follows the shown tab: its user, or none for a channel tab.
+        ChatUI.PrivateChatUser = IsPrivateChat ? PrivateChatTargetUser : null;
         selectedIndicatorObject.SetActive(true);
     }
 

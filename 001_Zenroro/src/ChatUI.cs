@@ -191,7 +191,8 @@ public class ChatUI : UIBehaviour
                 ChatManager.Instance.LeaveChannel(channel);
                 if (sender != ChatManager.UserID)
                 {
-                    tabs.Find(t => t.Channel == "GLOBAL").Print("SYSTEM",$"<b>{sender}</b> has declined your private chat request", "DEBUG");
+                    // The notice goes to the school's channel tab (there is no "GLOBAL" tab).
+                    tabs.Find(t => t.Channel == StaticSchoolData.id_scuola).Print("SYSTEM",$"<b>{sender}</b> has declined your private chat request", "DEBUG");
                 }
                 return;
             }
@@ -203,7 +204,7 @@ public class ChatUI : UIBehaviour
             }
             else
             {
-                tabs[privateTab].Print(playerName[1], message);
+                tabs[privateTab].Print(displayName, message);
             }
         }
         else

@@ -6,7 +6,7 @@ public class DigitalBoard : MonoBehaviour {
 
     public void OnTriggerEnter(Collider other) {
         if (!other.CompareTag("Player")) return;
-        CallbackContainer.Instance.callbacks.callbackEventUI.Invoke(0);
+        CallbackContainer.Instance.callbacks.InvokeCallbackEventUI(0);
         if (other.GetComponent<Player>().isProfessor) {
             uploadButton.gameObject.SetActive(true);
         }
@@ -17,6 +17,6 @@ public class DigitalBoard : MonoBehaviour {
 
     public void OnTriggerExit(Collider other) {
         if (!other.CompareTag("Player")) return;
-        CallbackContainer.Instance.callbacks.callbackEventUI.Invoke(-1);
+        CallbackContainer.Instance.callbacks.InvokeCallbackEventUI(-1);
     }
 }

@@ -40,7 +40,7 @@ public class FileDataLoader : MonoBehaviour {
             yield break;
         }
 
-        CallbackContainer.Instance.callbacks.callbackEventUI.Invoke(2);
+        CallbackContainer.Instance.callbacks.InvokeCallbackEventUI(2);
         scrollView.CreateFileDataView(request.downloadHandler?.text, remoteRelativePath);
     }
 }

@@ -75,7 +75,7 @@ public class NetworkAnimatorSync : NetworkBehaviour
    /// use the same controller with parameters in the same order. At most 50 entries.
    /// </summary>
    [Networked,Capacity(50)]
-   public NetworkDictionary<int, AnimNetParam> parameters =>default;
+   public ref NetworkDictionary<int, AnimNetParam> parameters =>ref MakeRef<NetworkDictionary<int, AnimNetParam>>();
 
    /// <summary>
    /// Only the side allowed to write networked state should call this; triggers are skipped because

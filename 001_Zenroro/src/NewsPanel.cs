@@ -206,8 +206,9 @@ public class NewsPanel : MonoBehaviour
 
     private void ParseJSON(string jsonString, bool isDocument)
     {
-        // DeserializeJSON can return null, and reading news or documents then throws.
+        // DeserializeJSON returns null for invalid JSON; then nothing is listed.
         currentData = jsonHandler.DeserializeJSON(jsonString);
+        if (currentData == null) return;
 
         if (!isDocument)
         {

@@ -7,10 +7,10 @@ public class SeatsHelperSpawner : SimulationBehaviour,IPlayerJoined
     public bool debug = true;
 
     /// <summary>
-    /// Does nothing when a player joins.
+    /// Spawns the seats helper when a player joins and the session has none yet.
     /// </summary>
     public void PlayerJoined(PlayerRef player)
     {
-        
+        if (!NetworkSeatsHelper.Instance) Runner.Spawn(seatsHelperPrefab);
     }
 }

@@ -4,25 +4,13 @@ namespace Agora.Rtc
     public class RtcEngineContext
     {
         public string appId;
-        public ulong context;
         public CHANNEL_PROFILE_TYPE channelProfile;
-        public AUDIO_SCENARIO_TYPE audioScenario;
-        public AREA_CODE areaCode;
-        public LogConfig logConfig;
-        public string license;
-        public bool autoRegisterAgoraExtensions;
 
         public RtcEngineContext(string appId, ulong context, CHANNEL_PROFILE_TYPE channelProfile, AUDIO_SCENARIO_TYPE audioScenario,
             AREA_CODE areaCode, LogConfig logConfig, string license, bool autoRegisterAgoraExtensions)
         {
             this.appId = appId;
-            this.context = context;
             this.channelProfile = channelProfile;
-            this.audioScenario = audioScenario;
-            this.areaCode = areaCode;
-            this.logConfig = logConfig;
-            this.license = license;
-            this.autoRegisterAgoraExtensions = autoRegisterAgoraExtensions;
         }
     }
 

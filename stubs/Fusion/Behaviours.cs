@@ -21,6 +21,8 @@ namespace Fusion
     public class NetworkObject : Behaviour
     {
         internal NetworkBehaviour[] Behaviours = new NetworkBehaviour[0];
+        /// <summary>The prefab it was spawned from, and on another runner's copy the state authority's object it copies.</summary>
+        internal NetworkObject Prefab, Source;
 
         public NetworkRunner Runner { get; internal set; }
         public PlayerRef InputAuthority { get; internal set; }
@@ -38,10 +40,17 @@ namespace Fusion
     /// <summary>
     /// [Networked] state lives in this behaviour (MakeRef); each tick the runner calls FixedUpdateNetwork, then
     /// the OnChanged method of every [Networked(OnChanged = ...)] property whose value changed since the last tick.
+    /// A copy on another runner takes the state authority's values at the start of each tick.
     /// </summary>
     public class NetworkBehaviour : SimulationBehaviour, ISpawned
     {
-        private sealed class Box<T> { public T Value; }
+        private interface IBox { object Clone(); }
+
+        private sealed class Box<T> : IBox
+        {
+            public T Value;
+            public object Clone() => new Box<T> { Value = Value is INetworkedStorage s ? (T)s.Copy() : Value };
+        }
 
         private static readonly Dictionary<Type, (PropertyInfo property, MethodInfo onChanged)[]> s_watched = new Dictionary<Type, (PropertyInfo, MethodInfo)[]>();
         private readonly Dictionary<string, object> m_state = new Dictionary<string, object>();
@@ -64,6 +73,11 @@ namespace Fusion
                 m_state[property] = box = new Box<T> { Value = initial };
             }
             return ref ((Box<T>)box).Value;
+        }
+
+        internal void CopyState(NetworkBehaviour source)
+        {
+            foreach (var pair in source.m_state) m_state[pair.Key] = ((IBox)pair.Value).Clone();
         }
 
         /// <summary>Records the [Networked] values; with notify, calls OnChanged for those that differ from the last record.</summary>

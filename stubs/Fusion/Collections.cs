@@ -47,9 +47,18 @@ namespace Fusion
         object Copy();
     }
 
+    /// <summary>Fusion's generated element reader/writer of T (Fusion.CodeGen.{T}ReaderWriter), found as the weaver wires it.</summary>
+    internal static class ElementReaderWriter<T>
+    {
+        public static readonly IElementReaderWriter<T> Instance = (IElementReaderWriter<T>)typeof(ElementReaderWriter<T>).Assembly
+            .GetType("Fusion.CodeGen." + typeof(T).Name + "ReaderWriter", true).GetMethod("GetInstance").Invoke(null, null);
+    }
+
     /// <summary>
     /// Holds its entries once NetworkBehaviour.MakeRef created it (`ref NetworkDictionary&lt;K, V&gt; X =&gt; ref MakeRef&lt;...&gt;()`);
     /// a default one (`=&gt; default`, which only Fusion's weaver can back) reads as empty and refuses writes.
+    /// A copy (a tick's record, another runner's state) goes through a network buffer, written and read
+    /// with the generated element reader/writers.
     /// </summary>
     public struct NetworkDictionary<K, V> : IEquatable<NetworkDictionary<K, V>>, INetworkedStorage
     {
@@ -65,7 +74,25 @@ namespace Fusion
         public void Set(K key, V value) => Data[key] = value;
 
         object INetworkedStorage.Create() => new NetworkDictionary<K, V> { m_data = new Dictionary<K, V>() };
-        object INetworkedStorage.Copy() => new NetworkDictionary<K, V> { m_data = m_data == null ? null : new Dictionary<K, V>(m_data) };
+        unsafe object INetworkedStorage.Copy()
+        {
+            if (m_data == null) return this;
+            IElementReaderWriter<K> keys = ElementReaderWriter<K>.Instance;
+            IElementReaderWriter<V> values = ElementReaderWriter<V>.Instance;
+            int count = m_data.Count, keyBytes = count * keys.GetElementWordCount() * 4;
+            var copy = new Dictionary<K, V>(count);
+            fixed (byte* buffer = new byte[keyBytes + count * values.GetElementWordCount() * 4])
+            {
+                int i = 0;
+                foreach (var pair in m_data)
+                {
+                    keys.Write(buffer, i, pair.Key);
+                    values.Write(buffer + keyBytes, i++, pair.Value);
+                }
+                for (i = 0; i < count; i++) copy[keys.Read(buffer, i)] = values.Read(buffer + keyBytes, i);
+            }
+            return new NetworkDictionary<K, V> { m_data = copy };
+        }
 
         public bool Equals(NetworkDictionary<K, V> other)
         {

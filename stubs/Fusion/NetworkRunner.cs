@@ -10,6 +10,9 @@ namespace Fusion
 {
     /// <summary>
     /// Lobbies and sessions live in this process, so several runners (PeerModes.Multiple) can share a session.
+    /// An object spawned by one runner gets a copy on each other runner of the session (also on those that join
+    /// later); the copies take the original's [Networked] values each tick and go when it is despawned. [Rpc]
+    /// methods are not woven: their body runs on the object it is called on, so nothing else receives it.
     /// One network tick per fixed step: FixedUpdateNetwork, then OnChanged of the changed [Networked] values.
     /// </summary>
     public class NetworkRunner : Behaviour
@@ -65,6 +68,8 @@ namespace Fusion
             IsRunning = true;
             session.Runners.Add(this);
             Raise(cb => cb.OnConnectedToServer(this));
+            foreach (NetworkObject obj in session.Runners.SelectMany(r => r.m_objects).Where(o => o && o.Source == null).ToArray())
+                Place(obj.Prefab, obj.transform.position, obj.transform.rotation, obj.InputAuthority, obj);
             foreach (NetworkRunner runner in session.Runners.ToArray())
             {
                 if (runner == this) continue;
@@ -84,13 +89,24 @@ namespace Fusion
             return Task.CompletedTask;
         }
 
-        /// <summary>Instantiates the prefab for this runner (state authority: the local player) and calls Spawned on it.</summary>
+        /// <summary>Instantiates the prefab for this runner (state authority: the local player), then its copy on the session's other runners.</summary>
         public NetworkObject Spawn(NetworkObject prefab, Vector3? position = null, Quaternion? rotation = null, PlayerRef? inputAuthority = null)
         {
-            NetworkObject obj = Instantiate(prefab, position ?? prefab.transform.position, rotation ?? prefab.transform.rotation);
+            NetworkObject obj = Place(prefab, position ?? prefab.transform.position, rotation ?? prefab.transform.rotation, inputAuthority ?? default, null);
+            foreach (NetworkRunner runner in SessionInfo?.Runners.Where(r => r != this).ToArray() ?? new NetworkRunner[0])
+                runner.Place(prefab, obj.transform.position, obj.transform.rotation, obj.InputAuthority, obj);
+            return obj;
+        }
+
+        /// <summary>This runner's instance of a network object (a copy when source is given), with Spawned called on it.</summary>
+        private NetworkObject Place(NetworkObject prefab, Vector3 position, Quaternion rotation, PlayerRef inputAuthority, NetworkObject source)
+        {
+            NetworkObject obj = Instantiate(prefab, position, rotation);
             obj.Runner = this;
-            obj.InputAuthority = inputAuthority ?? default;
-            obj.StateAuthority = LocalPlayer;
+            obj.Prefab = prefab;
+            obj.Source = source;
+            obj.InputAuthority = inputAuthority;
+            obj.StateAuthority = source != null ? source.StateAuthority : LocalPlayer;
             obj.Behaviours = obj.GetComponentsInChildren<NetworkBehaviour>(true);
             foreach (NetworkBehaviour b in obj.Behaviours)
             {
@@ -106,7 +122,10 @@ namespace Fusion
         public T Spawn<T>(T prefab, Vector3? position = null, Quaternion? rotation = null, PlayerRef? inputAuthority = null) where T : SimulationBehaviour =>
             Spawn(prefab.GetComponent<NetworkObject>(), position, rotation, inputAuthority).GetComponent<T>();
 
-        /// <summary>Calls Despawned on the object's behaviours and destroys it; nothing for null or an object already despawned.</summary>
+        /// <summary>
+        /// Calls Despawned on the object's behaviours and destroys it, then its copies on the other runners;
+        /// nothing for null or an object already despawned.
+        /// </summary>
         public void Despawn(NetworkObject networkObject, bool allowPredicted = false)
         {
             if (networkObject == null || networkObject.Runner == null || !networkObject.Runner.m_objects.Remove(networkObject)) return;
@@ -116,12 +135,18 @@ namespace Fusion
             if (session != null)
                 foreach (PlayerRef p in session.PlayerObjects.Where(p => p.Value == networkObject).Select(p => p.Key).ToArray()) session.PlayerObjects.Remove(p);
             Destroy(networkObject.gameObject);
+            foreach (NetworkRunner runner in session?.Runners.ToArray() ?? new NetworkRunner[0])
+                foreach (NetworkObject copy in runner.m_objects.Where(o => o.Source == networkObject).ToArray()) runner.Despawn(copy);
         }
 
         public void SetPlayerObject(PlayerRef player, NetworkObject networkObject) => SessionInfo.PlayerObjects[player] = networkObject;
 
-        public NetworkObject GetPlayerObject(PlayerRef player) =>
-            SessionInfo != null && SessionInfo.PlayerObjects.TryGetValue(player, out NetworkObject obj) ? obj : null;
+        /// <summary>This runner's instance of the player's object: the object itself, or this runner's copy of it.</summary>
+        public NetworkObject GetPlayerObject(PlayerRef player)
+        {
+            if (SessionInfo == null || !SessionInfo.PlayerObjects.TryGetValue(player, out NetworkObject obj)) return null;
+            return obj.Runner == this ? obj : m_objects.FirstOrDefault(o => o.Source == obj);
+        }
 
         internal static void Safe(Action action)
         {
@@ -188,6 +213,8 @@ namespace Fusion
         private void FixedUpdate()
         {
             if (!IsRunning) return;
+            foreach (NetworkObject copy in m_objects.Where(o => o && o.Source).ToArray())
+                for (int i = 0; i < copy.Behaviours.Length; i++) copy.Behaviours[i].CopyState(copy.Source.Behaviours[i]);
             NetworkBehaviour[] behaviours = m_objects.Where(o => o).SelectMany(o => o.Behaviours).Where(b => b).ToArray();
             foreach (NetworkBehaviour b in behaviours) Safe(b.FixedUpdateNetwork);
             foreach (NetworkBehaviour b in behaviours) b.CheckChanged(true);

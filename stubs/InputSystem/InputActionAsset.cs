@@ -28,6 +28,7 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject
     {
         private readonly List<InputActionMap> m_maps = new List<InputActionMap>();
+        private string m_json;
 
         public IReadOnlyList<InputActionMap> actionMaps => m_maps;
         public InputAction this[string actionNameOrId] => FindAction(actionNameOrId, true);
@@ -38,6 +39,7 @@ namespace UnityEngine.InputSystem
             var asset = CreateInstance<InputActionAsset>();
             JObject root = JObject.Parse(json);
             asset.name = (string)root["name"] ?? "";
+            asset.m_json = json;
             foreach (JToken m in root["maps"] ?? new JArray())
             {
                 var map = new InputActionMap((string)m["name"]) { asset = asset };
@@ -53,6 +55,8 @@ namespace UnityEngine.InputSystem
             }
             return asset;
         }
+
+        internal InputActionAsset Copy() => FromJson(m_json);
 
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false) =>
             m_maps.FirstOrDefault(m => string.Equals(m.name, nameOrId, StringComparison.OrdinalIgnoreCase))
@@ -86,14 +90,27 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    /// <summary>Enables its actions while it is enabled.</summary>
+    /// <summary>Enables its actions while it is enabled; as in Unity, a player whose actions asset another player uses gets its own copy.</summary>
     public class PlayerInput : MonoBehaviour
     {
         [SerializeField] private InputActionAsset m_Actions;
+        private bool m_initialized;
 
-        public InputActionAsset actions { get => m_Actions; set => m_Actions = value; }
+        public InputActionAsset actions { get { Initialize(); return m_Actions; } set => m_Actions = value; }
 
-        private void OnEnable() => m_Actions?.Enable();
+        private void OnEnable()
+        {
+            Initialize();
+            m_Actions?.Enable();
+        }
+
         private void OnDisable() => m_Actions?.Disable();
+
+        private void Initialize()
+        {
+            if (m_initialized || m_Actions == null) return;
+            m_initialized = true;
+            if (FindObjectsOfType<PlayerInput>().Any(p => p != this && p.m_Actions == m_Actions)) m_Actions = m_Actions.Copy();
+        }
     }
 }

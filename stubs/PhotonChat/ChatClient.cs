@@ -144,9 +144,9 @@ namespace Photon.Chat
         {
             if (!connected || string.IsNullOrEmpty(target)) return false;
             var user = UserId;
-            var channel = user + ":" + target;
-            foreach (var c in ChatRelay.Clients.Where(c => c.UserId == target && c != this)) c.pending.Enqueue(l => l.OnPrivateMessage(user, message, channel));
-            pending.Enqueue(l => l.OnPrivateMessage(user, message, channel));
+            // Each side names the private channel "<own id>:<other id>", so both directions share one name per side.
+            foreach (var c in ChatRelay.Clients.Where(c => c.UserId == target && c != this)) c.pending.Enqueue(l => l.OnPrivateMessage(user, message, target + ":" + user));
+            pending.Enqueue(l => l.OnPrivateMessage(user, message, user + ":" + target));
             return true;
         }
 

@@ -51,14 +51,16 @@ namespace UnityEngine
     /// <summary>
     /// A controller's state as the host builds it (stand-in only): entered when its trigger fires
     /// (or by Animator.Play), left after its length (unless it loops) or when its exit trigger fires.
-    /// A state with no trigger is its layer's default state.
+    /// A state with a whileTrue Bool parameter plays while that parameter is true; a state with
+    /// neither is its layer's default state. The clip's events fire while the state plays.
     /// </summary>
     public class AnimatorControllerState
     {
-        public string name, tag, trigger, exitTrigger;
+        public string name, tag, trigger, exitTrigger, whileTrue;
         public int layer;
         public float length = 1f;
         public bool loop;
+        public AnimationClip clip;
     }
 
     /// <summary>Built by the host: parameters, clips and states of an animator controller.</summary>

@@ -1,9 +1,11 @@
 // Stand-in for UnityEngine.Animator (the engine stand-in, not Unity): parameter values from its
-// controller, triggers that enter and leave the controller's states in simulated time; no poses,
-// no root motion unless the host sets deltaPosition.
+// controller, triggers that enter and leave the controller's states in simulated time; each frame
+// the playing clips' events fire and OnAnimatorMove is called; no poses, no root motion unless the
+// host sets deltaPosition.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 
 namespace UnityEngine
@@ -16,6 +18,7 @@ namespace UnityEngine
         [SerializeField] private float m_Speed = 1f;
         private readonly Dictionary<int, double> m_values = new Dictionary<int, double>();
         private readonly Dictionary<int, (AnimatorControllerState state, float start)> m_layers = new Dictionary<int, (AnimatorControllerState, float)>();
+        private readonly Dictionary<int, (AnimatorControllerState state, float time)> m_clipTimes = new Dictionary<int, (AnimatorControllerState, float)>();
 
         public RuntimeAnimatorController runtimeAnimatorController { get => m_Controller; set { m_Controller = value; Rebind(); } }
         public Avatar avatar { get => m_Avatar; set => m_Avatar = value; }
@@ -103,6 +106,7 @@ namespace UnityEngine
         {
             m_values.Clear();
             m_layers.Clear();
+            m_clipTimes.Clear();
         }
 
         /// <summary>States advance with simulated time, so a manual evaluation has nothing to do.</summary>
@@ -111,12 +115,47 @@ namespace UnityEngine
         private void Enter(AnimatorControllerState state, int layer) => m_layers[layer] = (state, Time.time);
 
         private AnimatorControllerState DefaultState(int layer) =>
-            m_Controller?.States.FirstOrDefault(s => s.layer == layer && s.trigger == null);
+            m_Controller?.States.FirstOrDefault(s => s.layer == layer && s.trigger == null && s.whileTrue == null);
 
         private AnimatorControllerState Current(int layer)
         {
             if (m_layers.TryGetValue(layer, out var c) && !c.state.loop && (Time.time - c.start) * m_Speed >= c.state.length) m_layers.Remove(layer);
-            return m_layers.TryGetValue(layer, out c) ? c.state : DefaultState(layer);
+            if (m_layers.TryGetValue(layer, out c)) return c.state;
+            return m_Controller?.States.FirstOrDefault(s => s.layer == layer && s.whileTrue != null && GetBool(s.whileTrue)) ?? DefaultState(layer);
+        }
+
+        /// <summary>
+        /// The animation step of a frame (after Update): the events of each playing state's clip
+        /// whose time was reached fire on this object, then its scripts' OnAnimatorMove runs.
+        /// </summary>
+        internal void Tick()
+        {
+            if (m_Controller == null || !isActiveAndEnabled) return;
+            foreach (int layer in m_Controller.States.Select(s => s.layer).Distinct().ToList())
+            {
+                AnimatorControllerState state = Current(layer);
+                float from = m_clipTimes.TryGetValue(layer, out var p) && p.state == state ? p.time : 0f, to = from + Time.deltaTime * m_Speed;
+                AnimationClip clip = state?.clip;
+                if (clip != null && state.loop && clip.length > 0f && to >= clip.length)
+                {
+                    FireEvents(clip, from, clip.length);
+                    from = 0f;
+                    to -= clip.length;
+                }
+                if (clip != null) FireEvents(clip, from, to);
+                m_clipTimes[layer] = (state, to);
+            }
+            foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+            {
+                MethodInfo move = EngineHost.FindMethod(mb.GetType(), "OnAnimatorMove", 0);
+                if (move != null && mb.m_started && mb.isActiveAndEnabled) EngineHost.Call(mb, move, null);
+            }
+        }
+
+        private void FireEvents(AnimationClip clip, float from, float to)
+        {
+            foreach (AnimationEvent e in clip.events)
+                if (e.time >= from && e.time < to && !m_destroyed) EngineHost.SendMessage(gameObject, e.functionName, null);
         }
 
         private AnimatorControllerParameter Find(int id, string label)

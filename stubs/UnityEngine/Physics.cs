@@ -14,7 +14,8 @@ namespace UnityEngine
     {
         private bool m_enabled = true;
         public bool enabled { get => m_enabled; set => m_enabled = value; }
-        public bool isTrigger { get; set; }
+        [SerializeField] private bool m_IsTrigger;
+        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         protected virtual Vector3 LocalSize => Vector3.one;
         protected virtual Vector3 LocalCenter => Vector3.zero;

@@ -97,7 +97,7 @@ namespace DaltaNia.Scripts
         void OnDestroy()
         {
             Debug.Log("mi sono distrutto");
-            StaticheFusion.LastValidPosition = transform.position;
+            if (Local == this) StaticheFusion.LastValidPosition = transform.position;
         }
 
 

@@ -343,6 +343,7 @@ namespace Zenroro.ReadyPlayerMe
         private void OnMenuAvatarLoadFail(object sender, FailureEventArgs args)
         {
             Debug.LogWarning("Failed to download avatar.");
+            LoadingCanvasUI.Instance.UseBaseLoading(false);
             counter++;
             if (counter < 2)
             {
@@ -395,7 +396,7 @@ namespace Zenroro.ReadyPlayerMe
             {
                 GameObject fpsParent = null;
                 //Instantiate player
-                if (!GameObject.Find("Player"))
+                if (!GameObject.Find("FPS_Parent"))
                 {
                     fpsParent = Instantiate(playerController.gameObject, spawnPoint.position,spawnPoint.rotation);
                     fpsParent.name = "FPS_Parent";
@@ -542,7 +543,7 @@ namespace Zenroro.ReadyPlayerMe
 
                         playerAvatarRef.SetActive(false);
 
-                        meshRenderer = playerAvatarRef.GetComponentInChildren<SkinnedMeshRenderer>();
+                        meshRenderer = playerAvatarRef.GetComponentInChildren<SkinnedMeshRenderer>(true);
                         // The renderer is tagged with its level, for example "Renderer" with LOD 1
                         // becomes "Renderer_LOD1".
                         meshRenderer.transform.name = meshRenderer.transform.name = meshRenderer.transform.name +

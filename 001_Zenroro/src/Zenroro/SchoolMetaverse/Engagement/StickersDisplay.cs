@@ -160,7 +160,7 @@ namespace Zenroro.SchoolMetaverse.Engagement
                 _xscale = Mathf.Clamp(_xscale, _stickerSize.y, _stickerSize.x);
                 _yscale = Mathf.Clamp(_yscale, _stickerSize.y, _stickerSize.x);
 
-                _selectedSticker.transform.localScale = new Vector3(_xscale, _yscale, transform.localScale.z);
+                _selectedSticker.transform.localScale = new Vector3(_xscale, _yscale, _selectedSticker.transform.localScale.z);
                 _stickerSelectionImage.GetComponent<RectTransform>().sizeDelta = new Vector2(_bwidth * _xscale, _bheight * _yscale);
             }
         }

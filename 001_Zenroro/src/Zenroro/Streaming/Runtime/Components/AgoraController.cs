@@ -20,9 +20,7 @@ namespace Zenroro.Streaming.Runtime.Components
         [SerializeField] private AgoraStreamerDisplayUI m_displayPrefab;
         [SerializeField] private Transform m_displayContainer;
 
-        /// <summary>
-        /// Set from the join success; displays compare event ids with it to find the local one.
-        /// </summary>
+        // Set from the join success; displays compare event ids with it to find the local one.
         public static uint LocalUserId { get; private set; }
         public static bool IsStreamer { get; private set; }
 

@@ -54,26 +54,19 @@ namespace Zenroro.Streaming.Runtime.UI
             FocusedDisplay = null;
         }
 
-        /// <summary>
-        /// Shows every display in a grid; a viewer's own display is left out, since the audience
-        /// sends no video.
-        /// </summary>
+        // Shows every display in a grid. The flag is the role the displays pass in
+        // (AgoraController.IsStreamer); streamers and viewers get the same grid.
         public static void FrameAll(bool isStreamer)
         {
             FocusedDisplay = null;
-            List<AgoraStreamerDisplayUI> shown = new List<AgoraStreamerDisplayUI>();
-            foreach (KeyValuePair<uint, AgoraStreamerDisplayUI> pair in _displays)
+            int count = _displays.Count, i = 0;
+            int cols = Mathf.CeilToInt(Mathf.Sqrt(count));
+            int rows = cols == 0 ? 0 : (count + cols - 1) / cols;
+            foreach (AgoraStreamerDisplayUI display in _displays.Values)
             {
-                bool show = isStreamer || pair.Key != AgoraController.LocalUserId;
-                pair.Value.gameObject.SetActive(show);
-                if (show) shown.Add(pair.Value);
-            }
-            int cols = Mathf.CeilToInt(Mathf.Sqrt(shown.Count));
-            int rows = cols == 0 ? 0 : (shown.Count + cols - 1) / cols;
-            for (int i = 0; i < shown.Count; i++)
-            {
-                int col = i % cols, row = i / cols;
-                Place(shown[i], new Vector2((float)col / cols, 1f - (float)(row + 1) / rows), new Vector2((float)(col + 1) / cols, 1f - (float)row / rows));
+                display.gameObject.SetActive(true);
+                int col = i % cols, row = i++ / cols;
+                Place(display, new Vector2((float)col / cols, 1f - (float)(row + 1) / rows), new Vector2((float)(col + 1) / cols, 1f - (float)row / rows));
             }
         }
 

@@ -70,7 +70,7 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MelodyGuesser
             guesserGame.PlayHover();
             // One shared label is reused for every instrument, so the text is set before it is
             // shown.
-            guesserGame.InstrumentNameContainer.GetComponentInChildren<TMPro.TMP_Text>().text = InstrumentName;
+            guesserGame.InstrumentNameContainer.GetComponentInChildren<TMPro.TMP_Text>(true).text = InstrumentName;
             guesserGame.InstrumentNameContainer.SetActive(true);
             if (RectTransformUtility.ScreenPointToWorldPointInRectangle(rect, eventData.position,
                     eventData.pressEventCamera, out var worldPoint))

@@ -153,7 +153,7 @@ public class ChatTabUI : UIBehaviour
         ChatManager.CurrentChannel = Channel;
 
         // The private send target follows the shown tab: its user, or none for a channel tab.
-        ChatUI.PrivateChatUser = IsPrivateChat ? PrivateChatTargetUser : null;
+        if (IsPrivateChat) ChatUI.PrivateChatUser = PrivateChatTargetUser;
         selectedIndicatorObject.SetActive(true);
     }
 

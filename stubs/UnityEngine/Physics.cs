@@ -87,11 +87,14 @@ namespace UnityEngine
     /// <summary>Holds velocity; non-kinematic bodies move by it each fixed step (gravity when used).</summary>
     public class Rigidbody : Component
     {
+        [SerializeField] private float m_Mass = 1f;
+        [SerializeField] private bool m_UseGravity = true, m_IsKinematic;
+
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
+        public float mass { get => m_Mass; set => m_Mass = value; }
+        public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
+        public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
 
         public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);

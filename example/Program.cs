@@ -86,8 +86,18 @@ public static class Program
         if (!Step(EngineHost.RunUntil(() => school, 30f), "School loaded; scenes: " + string.Join(", ", LoadedScenes()), "school not loaded")) return 1;
         bool arrived = Step(EngineHost.RunUntil(() => cutscene, 30f), "Arrival cutscene ended", "no cutscene");
         GameObject player = GameObject.Find("FPS_Parent");
+        if (StaticheFusion.isMultiplayerActive)
+        {
+            CustomNetController net = CustomNetController._instance;
+            EngineHost.RunUntil(() => net.NetRunner != null && net.NetRunner.GetPlayerObject(net.NetRunner.LocalPlayer) != null, 15f);
+            Fusion.NetworkObject local = net.NetRunner?.GetPlayerObject(net.NetRunner.LocalPlayer);
+            Console.WriteLine(local != null ? $"== Session {net.NetRunner.SessionInfo.Name} joined; local player spawned as \"{local.name}\", chat user {StaticheFusion.id_userChat}" : "== Session not joined");
+            player = local != null ? local.gameObject : null;
+        }
         Console.WriteLine(player != null ? $"== Player \"{player.name}\" at {player.transform.position}, avatar {(avatars.playerAvatar != null ? avatars.playerAvatar.name : "none")}" : "== No player");
         EngineHost.RunFor(2f);
+        if (ChatManager.Instance != null)
+            Console.WriteLine($"== Chat: connected {ChatManager.IsConnected}, channel {ChatManager.CurrentChannel}");
         return arrived && player != null ? 0 : 1;
     }
 

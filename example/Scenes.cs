@@ -5,6 +5,7 @@ using ReadyPlayerMe.AvatarCreator;
 using ReadyPlayerMe.Core;
 using ReadyPlayerMe.Core.Data;
 using DaltaNia.Scripts;
+using Fusion;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -59,8 +60,32 @@ public static class Scenes
         new GameObject("Scene Loader").AddComponent<SceneLoader>();
         new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";
         new GameObject("EventSystem").AddComponent<EventSystem>();
-        new GameObject("Input Manager").AddComponent<InputManager>();
         AvatarMenu();
+        NetController();
+    }
+
+    /// <summary>The multiplayer start: CustomNetController with its runner prefab (runner, scene manager, player spawner).</summary>
+    private static void NetController()
+    {
+        GameObject player = EngineHost.MarkPrefab(new GameObject("Player"));
+        player.AddComponent<CharacterController>();
+        var controller = player.AddComponent<PlayerControllerMultiplayer>();
+        player.AddComponent<NetworkAnimatorSync>();
+        player.AddComponent<InputManager>();
+        EngineHost.SetField(controller, "UsernameText", Child("Username", Child("Name Tag", player, false)).AddComponent<TextMeshProUGUI>());
+        GameObject utils = EngineHost.MarkPrefab(new GameObject("PlayerUtils"));
+        Child("TpsCamera", utils);
+        EngineHost.SetField(controller, "PlayerUtils", utils);
+        var networked = player.AddComponent<NetworkObject>();
+
+        GameObject runner = EngineHost.MarkPrefab(new GameObject("Runner"));
+        runner.AddComponent<NetworkSceneManagerDefault>();
+        var spawner = runner.AddComponent<CustomPlayerSpawner>();
+        Set(spawner, ("playerPrefab", networked), ("spawnPoints", new[] { new Vector3(10, 0, 5) }));
+        runner.AddComponent<NetworkRunner>();
+
+        var net = new GameObject("Net Controller").AddComponent<CustomNetController>();
+        Set(net, ("runnerPrefab", runner.GetComponent<NetworkRunner>()), ("m_reconnectionPanel", Child("Reconnection Panel", net.gameObject, false)));
     }
 
     /// <summary>The avatar menu: AvatarLoader with its panels, prefabs and spawn points.</summary>
@@ -71,9 +96,10 @@ public static class Scenes
         Child("Body", placeholder);
         GameObject player = EngineHost.MarkPrefab(new GameObject("Player Controller"));
         player.AddComponent<CharacterController>();
+        player.AddComponent<InputManager>();
         player.AddComponent<PlayerController>();
 
-        var loader = new GameObject("Avatar Loader").AddComponent<AvatarLoader>();
+        var loader = new GameObject("AvatarLoader").AddComponent<AvatarLoader>();
         GameObject hud = Child("HUD", loader.gameObject);
         GameObject selection = Child("Avatar Selection", loader.gameObject, false);
         GameObject customization = Child("Avatar Customization", loader.gameObject, false);
@@ -145,6 +171,56 @@ public static class Scenes
         director.AddSignal(6, cutscene.ActivateAvatar);
         director.AddSignal(9, cutscene.SendMessageToPlayer);
         EngineHost.SetField(cutscene, "timeline", director);
+
+        var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+        ground.size = new Vector3(1000, 1, 1000);
+        ground.transform.position = new Vector3(0, -1.5f, 0);
+        new GameObject("RunningAudio").AddComponent<AudioSource>();
+        var chat = new GameObject("Chat Activator").AddComponent<ValroMex.Scripts.Runtime.ChatActivator>();
+        EngineHost.SetField(chat, "chatPrefabDesktop", ChatWindowPrefab());
+    }
+
+    /// <summary>The chat window with its tab, messages panel, message and button prefabs.</summary>
+    private static ChatUI ChatWindowPrefab()
+    {
+        GameObject line = EngineHost.MarkPrefab(new GameObject("Message"));
+        var message = line.AddComponent<ChatMessageUI>();
+        EngineHost.SetField(message, "label", line.AddComponent<TextMeshProUGUI>());
+
+        GameObject tabObject = EngineHost.MarkPrefab(new GameObject("Tab"));
+        var tab = tabObject.AddComponent<ChatTabUI>();
+        Set(tab, ("maxHistory", 50), ("messageUIPrefab", message), ("notificationObject", Child("Unread", tabObject)),
+            ("selectedIndicatorObject", Child("Selected", tabObject)), ("channelNameText", Child("Name", tabObject).AddComponent<TextMeshProUGUI>()));
+
+        GameObject buttonObject = EngineHost.MarkPrefab(new GameObject("Chat Button"));
+        var button = buttonObject.AddComponent<Button>();
+        Child("Text", buttonObject).AddComponent<TextMeshProUGUI>();
+
+        GameObject panelObject = EngineHost.MarkPrefab(new GameObject("Messages Panel"));
+        var panel = panelObject.AddComponent<ChatMessagesPanelUI>();
+        Set(panel, ("<TabPanelObject>k__BackingField", panelObject), ("chatButtonPrefab", button),
+            ("<MessagesScrollViewContainer>k__BackingField", Child("Content", panelObject).AddComponent<RectTransform>()));
+
+        GameObject window = EngineHost.MarkPrefab(new GameObject("Chat UI"));
+        var chat = window.AddComponent<ChatUI>();
+        window.AddComponent<AudioSource>();
+        var controller = new RuntimeAnimatorController("Chat", ("Go", AnimatorControllerParameterType.Trigger));
+        controller.States.Add(new AnimatorControllerState { name = "Closed" });
+        controller.States.Add(new AnimatorControllerState { name = "Open", trigger = "Go", exitTrigger = "Go", loop = true });
+        var animator = window.AddComponent<Animator>();
+        animator.runtimeAnimatorController = controller;
+        var send = Child("Send", window).AddComponent<Button>();
+        send.onClick.AddListener(chat.Send);
+        Set(chat, ("chatTabUIPrefab", tab), ("chatMessagesPanelUIPrefab", panel), ("chatMessagesContainer", Child("Panels", window).transform),
+            ("OpenCloseChat", Child("Open Close", window).AddComponent<Button>()), ("ChatAnimator", animator),
+            ("tabsContainer", Child("Tabs", window).AddComponent<RectTransform>()), ("messageText", Child("Input", window).AddComponent<TMP_InputField>()),
+            ("sendButton", send));
+        return chat;
+    }
+
+    private static void Set(object target, params (string field, object value)[] fields)
+    {
+        foreach (var (field, value) in fields) EngineHost.SetField(target, field, value);
     }
 
     private static BundleUpdaterUI BundleUpdaterPrefab()

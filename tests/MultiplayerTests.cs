@@ -6,7 +6,6 @@ using DaltaNia.Scripts;
 using Fusion;
 using ReadyPlayerMe.AvatarCreator;
 using ReadyPlayerMe.Core;
-using ReadyPlayerMe.Core.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -229,8 +228,7 @@ public class MultiplayerTests
         Join();
         NetworkObject mine = LocalPlayerObject, copy = other.GetPlayerObject(_net.NetRunner.LocalPlayer);
         Assert.Equal("FPS_Parent", mine.name);
-        bool ok = EngineHost.RunUntil(() => AvatarOf(mine) != null && AvatarOf(copy) != null && mine.gameObject.activeSelf);
-        if (!ok) throw new Exception(string.Join("\n", EngineHost.Logs.Concat(EngineHost.Exceptions.Select(e => e.ToString() + e.StackTrace))));
+        Assert.True(EngineHost.RunUntil(() => AvatarOf(mine) != null && AvatarOf(copy) != null && mine.gameObject.activeSelf));
         Assert.Equal("Avatar-" + Mario, AvatarOf(mine).name);
         Assert.Equal("Avatar-" + Mario, AvatarOf(copy).name);
         TMP_Text mineTag = mine.GetComponentInChildren<TMP_Text>(true), copyTag = copy.GetComponentInChildren<TMP_Text>(true);

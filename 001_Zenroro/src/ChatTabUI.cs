@@ -153,7 +153,7 @@ public class ChatTabUI : UIBehaviour
         ChatManager.CurrentChannel = Channel;
 
         // The private send target follows the shown tab: its user, or none for a channel tab.
-        if (IsPrivateChat) ChatUI.PrivateChatUser = PrivateChatTargetUser;
+        ChatUI.PrivateChatUser = IsPrivateChat ? PrivateChatTargetUser : null;
         selectedIndicatorObject.SetActive(true);
     }
 

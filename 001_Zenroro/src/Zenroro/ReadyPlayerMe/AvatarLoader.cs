@@ -693,7 +693,7 @@ namespace Zenroro.ReadyPlayerMe
                         playerAvatarRef.SetActive(false);
 
                         //* Setting first avatar mesh
-                        meshRenderer = playerAvatarRef.GetComponentInChildren<SkinnedMeshRenderer>();
+                        meshRenderer = playerAvatarRef.GetComponentInChildren<SkinnedMeshRenderer>(true);
                         meshRenderer.transform.name = meshRenderer.transform.name = meshRenderer.transform.name + String.Format("{0}{1}", LOD_MESH_SUFFIX, localLod);
                         meshRenderer.enabled = false;
                         meshRenderersList.Add(meshRenderer);

@@ -82,7 +82,6 @@ namespace SchoolServer
                 ["media"] = r => Serve("media/" + r.Rest),
                 ["get-models"] = Models,
                 ["board"] = Board,
-                ["agora-token"] = AgoraToken,
                 ["tokens.example"] = AgoraToken,
                 ["status"] = r => int.TryParse(r.Rest, out int code) && code >= 100 && code < 600 ? Text(code, "status " + code) : NotFound,
             };

@@ -51,14 +51,12 @@ namespace UnityEngine
     {
         internal bool m_awoken, m_started, m_onEnabledCalled;
 
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName) =>
             StartCoroutine((IEnumerator)EngineHost.FindMethod(GetType(), methodName, 0).Invoke(this, null));
         public void StopCoroutine(Coroutine routine) => EngineHost.StopCoroutine(this, routine, null);
         public void StopCoroutine(IEnumerator routine) => EngineHost.StopCoroutine(this, null, routine);
-        public void StopAllCoroutines() => EngineHost.StopCoroutine(this, null, null);
 
         public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineHost.AddInvoke(this, methodName, time, repeatRate);

@@ -18,7 +18,6 @@ namespace UnityEngine.Events
         protected void Add(Delegate d) => m_calls.Add(d);
         protected void Remove(Delegate d) => m_calls.Remove(d);
         public void RemoveAllListeners() => m_calls.Clear();
-        public int GetPersistentEventCount() => 0;
         protected Delegate[] Snapshot() => m_calls.ToArray();
     }
 

@@ -38,7 +38,6 @@ namespace UnityEngine
         public bool activeInHierarchy => m_activeSelf && !m_destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public string tag { get => m_tag; set => m_tag = value; }
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public Scene scene => transform.root.gameObject.m_scene;
 
         /// <summary>True when this object lives in a loaded scene (not a prefab asset).</summary>
@@ -154,7 +153,6 @@ namespace UnityEngine
         }
 
         public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             EngineHost.SceneObjects().Where(g => g.activeInHierarchy && g.CompareTag(tag)).ToArray();
     }

@@ -8,7 +8,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     public class Collider : Component
     {
@@ -63,7 +62,6 @@ namespace UnityEngine
     /// <summary>Moves its transform; grounded when a solid collider stops it from going down.</summary>
     public class CharacterController : CapsuleCollider
     {
-        public float slopeLimit = 45f, stepOffset = 0.3f, skinWidth = 0.08f, minMoveDistance = 0.001f;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
 
@@ -81,7 +79,6 @@ namespace UnityEngine
             return isGrounded ? CollisionFlags.Below : CollisionFlags.None;
         }
 
-        public bool SimpleMove(Vector3 speed) { Move(speed * Time.deltaTime); return isGrounded; }
     }
 
     /// <summary>Holds velocity; non-kinematic bodies move by it each fixed step (gravity when used).</summary>
@@ -91,7 +88,6 @@ namespace UnityEngine
         [SerializeField] private bool m_UseGravity = true, m_IsKinematic;
 
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
         public float mass { get => m_Mass; set => m_Mass = value; }
         public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
@@ -111,7 +107,6 @@ namespace UnityEngine
             };
         }
 
-        public void MovePosition(Vector3 p) => transform.position = p;
 
         internal void Step()
         {
@@ -127,7 +122,6 @@ namespace UnityEngine
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public struct LayerMask

@@ -12,12 +12,9 @@ namespace UnityEngine
     {
         private static float s_timeScale = 1f;
         public static float deltaTime => EngineHost.s_inFixed ? fixedDeltaTime * s_timeScale : EngineHost.s_deltaTime;
-        public static float unscaledDeltaTime => EngineHost.FrameStep;
         public static float fixedDeltaTime { get; set; } = EngineHost.FrameStep;
         public static float time => EngineHost.s_time;
         public static float unscaledTime => EngineHost.s_unscaledTime;
-        public static float realtimeSinceStartup => EngineHost.s_unscaledTime;
-        public static int frameCount => EngineHost.s_frameCount;
         public static float timeScale { get => s_timeScale; set => s_timeScale = Math.Max(0f, value); }
     }
 
@@ -37,8 +34,6 @@ namespace UnityEngine
         public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
         public static void LogException(Exception exception) { EngineHost.Exceptions.Add(exception); Write("Exception: ", exception); }
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 
         private static void Write(string prefix, object message)
         {
@@ -60,7 +55,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get; set; } =
             Enum.TryParse(Environment.GetEnvironmentVariable("UNITY_PLATFORM"), out RuntimePlatform p) ? p : RuntimePlatform.OSXPlayer;
         public static bool isPlaying => true;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 
         public static void Quit()
         {
@@ -102,16 +96,12 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out object v) && !(v is string) ? Convert.ToInt32(v) : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out object v) && !(v is string) ? Convert.ToSingle(v) : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
     }
 
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get; set; } = 96f;
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha0 = 48, A = 97, LeftShift = 304, Mouse0 = 323 }
@@ -121,7 +111,6 @@ namespace UnityEngine
     {
         private static readonly HashSet<string> s_down = new HashSet<string>();
         private static readonly HashSet<string> s_held = new HashSet<string>();
-        public static Vector3 mousePosition { get; set; }
 
         /// <summary>Host: the key goes down this frame (and stays held until Release).</summary>
         public static void Press(string key) { s_down.Add(key.ToLowerInvariant()); s_held.Add(key.ToLowerInvariant()); }
@@ -130,12 +119,10 @@ namespace UnityEngine
         public static void Release(KeyCode key) => Release(Name(key));
 
         public static bool anyKeyDown => s_down.Count > 0;
-        public static bool anyKey => s_held.Count > 0;
         public static bool GetKeyDown(string name) => s_down.Contains(name.ToLowerInvariant());
         public static bool GetKeyDown(KeyCode key) => GetKeyDown(Name(key));
         public static bool GetKey(string name) => s_held.Contains(name.ToLowerInvariant());
         public static bool GetKey(KeyCode key) => GetKey(Name(key));
-        public static bool GetKeyUp(KeyCode key) => false;
 
         private static string Name(KeyCode key) => key.ToString().ToLowerInvariant();
         internal static void EndFrame() => s_down.Clear();
@@ -197,7 +184,6 @@ namespace UnityEngine
         private Action<AsyncOperation> m_completed;
         public bool isDone { get; private set; }
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
 
         public event Action<AsyncOperation> completed

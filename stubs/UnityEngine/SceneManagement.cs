@@ -23,9 +23,7 @@ namespace UnityEngine.SceneManagement
         public string name => Data?.Name;
         public int buildIndex => Data?.BuildIndex ?? -1;
         public bool isLoaded => Data != null;
-        public int rootCount => Data?.Roots.Count ?? 0;
         public bool IsValid() => Data != null;
-        public GameObject[] GetRootGameObjects() => Data?.Roots.Where(r => !r.m_destroyed).ToArray() ?? new GameObject[0];
         public bool Equals(Scene other) => handle == other.handle;
         public override bool Equals(object o) => o is Scene s && Equals(s);
         public override int GetHashCode() => handle;

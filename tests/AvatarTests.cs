@@ -34,9 +34,7 @@ public class AvatarTests
     private void Build(string username = null, string avatar = null, string savedName = null)
     {
         TestWorld.Start();
-        foreach (FieldInfo f in typeof(SchoolEvents).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-            if (typeof(System.Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
-        SchoolEvents.IsLoggedIn = SchoolEvents.IsSchoolLoaded = SchoolEvents.IsAvatarConfirmed = SchoolEvents.AvatarLoadingCompleted = false;
+        TestWorld.ClearSchoolEvents();
         _confirmed = _loaded = 0;
         SchoolEvents.OnAvatarConfirmed += () => _confirmed++;
         SchoolEvents.OnAvatarLoaded += () => _loaded++;

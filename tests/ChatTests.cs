@@ -54,8 +54,7 @@ public class ChatTests
     {
         EngineHost.Reset();
         ChatRelay.Reset();
-        foreach (FieldInfo f in typeof(SchoolEvents).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-            if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+        TestWorld.ClearSchoolEvents();
         foreach (FieldInfo f in typeof(ChatManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
         {
             object value = f.GetValue(null);

@@ -21,11 +21,7 @@ public class LoginTests
     private static void Fresh()
     {
         TestWorld.Start();
-        foreach (FieldInfo f in typeof(SchoolEvents).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-        {
-            if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
-        }
-        SchoolEvents.IsLoggedIn = SchoolEvents.IsSchoolLoaded = SchoolEvents.IsAvatarConfirmed = SchoolEvents.AvatarLoadingCompleted = false;
+        TestWorld.ClearSchoolEvents();
         foreach (FieldInfo f in typeof(StaticSchoolData).GetFields().Concat(typeof(StaticUserData).GetFields()))
             f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
         SchoolListData.LoadedSchool = null;

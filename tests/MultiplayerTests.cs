@@ -31,8 +31,7 @@ public class MultiplayerTests
         EngineHost.Reset("Startup");
         EngineHost.WebHost = TestWorld.Server.BaseUrl;
         NetworkRunner.ResetSessions();
-        foreach (FieldInfo f in typeof(SchoolEvents).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-            if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+        TestWorld.ClearSchoolEvents();
         SchoolEvents.IsSchoolLoaded = true;
         StaticSchoolData.id_scuola = School;
         StaticheFusion.LastValidPosition = null;
@@ -85,6 +84,19 @@ public class MultiplayerTests
     {
         _net.RunSharedClient();
         Assert.True(EngineHost.RunUntil(() => _net.IsRunning));
+    }
+
+    /// <summary>The local player joins a session another client is in: its object and that client's copy of it.</summary>
+    private (NetworkObject mine, NetworkObject copy) JoinBesideAnotherClient()
+    {
+        NetworkRunner other = Client();
+        EngineHost.Build(() =>
+        {
+            AvatarScene();
+            Controller(RunnerPrefab(PlayerPrefab(), null, new Vector3(5, 0, 5)));
+        });
+        Join();
+        return (LocalPlayerObject, other.GetPlayerObject(_net.NetRunner.LocalPlayer));
     }
 
     private NetworkObject LocalPlayerObject => _net.NetRunner.GetPlayerObject(_net.NetRunner.LocalPlayer);
@@ -219,14 +231,7 @@ public class MultiplayerTests
         Fresh();
         StaticheFusion.uriLocalAvatar = Mario;
         PlayerPrefs.SetString("username", "Mario Rossi");
-        NetworkRunner other = Client();
-        EngineHost.Build(() =>
-        {
-            AvatarScene();
-            Controller(RunnerPrefab(PlayerPrefab(), null, new Vector3(5, 0, 5)));
-        });
-        Join();
-        NetworkObject mine = LocalPlayerObject, copy = other.GetPlayerObject(_net.NetRunner.LocalPlayer);
+        var (mine, copy) = JoinBesideAnotherClient();
         Assert.Equal("FPS_Parent", mine.name);
         Assert.True(EngineHost.RunUntil(() => AvatarOf(mine) != null && AvatarOf(copy) != null && mine.gameObject.activeSelf));
         Assert.Equal("Avatar-" + Mario, AvatarOf(mine).name);
@@ -248,14 +253,7 @@ public class MultiplayerTests
     public void PlayerWithoutAvatarSendsThePlaceholderFlag()
     {
         Fresh();
-        NetworkRunner other = Client();
-        EngineHost.Build(() =>
-        {
-            AvatarScene();
-            Controller(RunnerPrefab(PlayerPrefab(), null, new Vector3(5, 0, 5)));
-        });
-        Join();
-        NetworkObject mine = LocalPlayerObject, copy = other.GetPlayerObject(_net.NetRunner.LocalPlayer);
+        var (mine, copy) = JoinBesideAnotherClient();
         Assert.True(EngineHost.RunUntil(() => AvatarOf(mine) != null && AvatarOf(copy) != null));
         Assert.Equal("Avatar Placeholder", AvatarOf(mine).name);
         Assert.Equal("Avatar Placeholder", AvatarOf(copy).name);

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Zenroro.SchoolMetaverse.StrutturaBase;
 using Zenroro.UrlSystem.Runtime.Utility;
 
 /// <summary>
@@ -34,6 +35,14 @@ public static class TestWorld
         if (!loadLinks) return;
         Links.Initialize();
         Assert(EngineHost.RunUntil(() => Links.IsLoaded), "URL table loaded");
+    }
+
+    /// <summary>The game's static school events back to a first start: no subscribers, no flags set.</summary>
+    public static void ClearSchoolEvents()
+    {
+        foreach (System.Reflection.FieldInfo f in typeof(SchoolEvents).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+            if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+        SchoolEvents.IsLoggedIn = SchoolEvents.IsSchoolLoaded = SchoolEvents.IsAvatarConfirmed = SchoolEvents.AvatarLoadingCompleted = false;
     }
 
     public static void Assert(bool condition, string what)

@@ -91,7 +91,7 @@ public static class Program
             CustomNetController net = CustomNetController._instance;
             EngineHost.RunUntil(() => net.NetRunner != null && net.NetRunner.GetPlayerObject(net.NetRunner.LocalPlayer) != null, 15f);
             Fusion.NetworkObject local = net.NetRunner?.GetPlayerObject(net.NetRunner.LocalPlayer);
-            Console.WriteLine(local != null ? $"== Session {net.NetRunner.SessionInfo.Name} joined; local player spawned as \"{local.name}\", chat user {StaticheFusion.id_userChat}" : "== Session not joined");
+            Console.WriteLine(local != null ? $"== Session {net.NetRunner.SessionInfo.Name} joined; local player spawned as \"{local.name}\", chat user {StaticheFusion.id_userChat}, animator sync {local.GetComponent<NetworkAnimatorSync>().parameters.Count} parameters" : "== Session not joined");
             player = local != null ? local.gameObject : null;
         }
         Console.WriteLine(player != null ? $"== Player \"{player.name}\" at {player.transform.position}, avatar {(avatars.playerAvatar != null ? avatars.playerAvatar.name : "none")}" : "== No player");

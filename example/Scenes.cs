@@ -8,6 +8,7 @@ using DaltaNia.Scripts;
 using Fusion;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.Playables;
 using UnityEngine.UI;
@@ -43,6 +44,8 @@ public static class Scenes
         EngineHost.SetField(starter, "m_connectionSucceededIcon", Placeholder("Connected"));
         EngineHost.SetField(starter, "m_connectionFailedIcon", Placeholder("Failed"));
 
+        // Before the Bundle Manager: after a logout its Start raises OnBundleLoaded at once.
+        new GameObject("Scene Loader").AddComponent<SceneLoader>();
         var manager = new GameObject("Bundle Manager").AddComponent<BundleManager>();
         EngineHost.SetField(manager, "m_bundleUpdaterPrefab", BundleUpdaterPrefab());
         manager.BundleInfos = ScriptableObject.CreateInstance<BundleTextsSO>();
@@ -57,7 +60,6 @@ public static class Scenes
         EngineHost.SetField(checker, "m_downloadButton", Child("Download", panel).AddComponent<Button>());
         EngineHost.SetField(checker, "m_versionInfoText", Child("Version", panel).AddComponent<TextMeshProUGUI>());
 
-        new GameObject("Scene Loader").AddComponent<SceneLoader>();
         new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";
         new GameObject("EventSystem").AddComponent<EventSystem>();
         AvatarMenu();
@@ -71,10 +73,11 @@ public static class Scenes
         player.AddComponent<CharacterController>();
         var controller = player.AddComponent<PlayerControllerMultiplayer>();
         player.AddComponent<NetworkAnimatorSync>();
-        player.AddComponent<InputManager>();
+        player.AddComponent<NetworkTransform>();
         EngineHost.SetField(controller, "UsernameText", Child("Username", Child("Name Tag", player, false)).AddComponent<TextMeshProUGUI>());
         GameObject utils = EngineHost.MarkPrefab(new GameObject("PlayerUtils"));
         Child("TpsCamera", utils);
+        utils.AddComponent<InputManager>();
         EngineHost.SetField(controller, "PlayerUtils", utils);
         var networked = player.AddComponent<NetworkObject>();
 
@@ -176,6 +179,20 @@ public static class Scenes
         ground.size = new Vector3(1000, 1, 1000);
         ground.transform.position = new Vector3(0, -1.5f, 0);
         new GameObject("RunningAudio").AddComponent<AudioSource>();
+        var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
+        EngineHost.SetField(audio, "m_mixer", new AudioMixer());
+        AudioSource Source(string name) => Child(name, audio.gameObject).AddComponent<AudioSource>();
+        audio.UISource = Source("UI");
+        audio.StepsSource = Source("Steps");
+        audio.StepsSource.gameObject.AddComponent<AudioReverbFilter>().enabled = false;
+        audio.SFXSource = Source("SFX");
+        audio.WindSource = Source("Wind");
+        audio.InteriorsSource = Source("Interiors");
+        AudioClip Blank(string name) => AudioClip.Create(name, 4410, 1, 44100, false);
+        audio.FootstepGrass01 = Blank("Footstep Grass 01");
+        audio.FootstepGrass02 = Blank("Footstep Grass 02");
+        audio.FootstepFloor01 = Blank("Footstep Floor 01");
+        audio.FootstepFloor02 = Blank("Footstep Floor 02");
         var chat = new GameObject("Chat Activator").AddComponent<ValroMex.Scripts.Runtime.ChatActivator>();
         EngineHost.SetField(chat, "chatPrefabDesktop", ChatWindowPrefab());
     }

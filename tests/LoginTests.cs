@@ -9,6 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Zenroro.Orientamento;
+using Zenroro.ReadyPlayerMe;
 using Zenroro.SchoolMetaverse.StrutturaBase;
 using Zenroro.SchoolMetaverse.StrutturaBase.Loading;
 using Zenroro.SchoolMetaverse.StrutturaBase.Login;
@@ -249,6 +250,58 @@ public class LoginTests
         EngineHost.RunFor(2.5f);
         Assert.False(overlay.activeSelf);
         Assert.Empty(EngineHost.Exceptions);
+    }
+
+    /// <summary>The example's scenes from the first one, with a Map01 that holds the terrain's MasterplanSettings.</summary>
+    [Fact]
+    public void AfterLogoutTheLoginFormComesBackAndASecondLoginLoadsTheSchool()
+    {
+        Fresh();
+        typeof(BundleManager).GetField("IsLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        global::Scenes.Register();
+        EngineHost.RegisterScene("Map01", _ =>
+        {
+            var terrain = TestWorld.Add<Terrain>("Masterplan");
+            EngineHost.SetField(terrain.gameObject.AddComponent<MasterplanSettings>(), "terrain", terrain);
+        });
+        int schoolLoaded = 0;
+        SchoolEvents.OnSchoolLoaded += () => schoolLoaded++;
+        EngineHost.StartGame("Startup");
+        BundleUpdaterUI updater = Object.FindObjectOfType<BundleUpdaterUI>();
+        Assert.True(EngineHost.RunUntil(() => updater.StartButton.gameObject.activeInHierarchy));
+        TestWorld.Click(updater.StartButton);
+
+        void EnterSchool(int times)
+        {
+            Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LoginMaster>() != null));
+            LogIn(Object.FindObjectOfType<LoginMaster>(), "anna.bianchi", "volta456");
+            var confirm = (Button)EngineHost.GetField(AvatarLoader.Instance, "confirmAvatarButton");
+            Assert.True(EngineHost.RunUntil(() => confirm.isActiveAndEnabled && !LoadingCanvasUI.Instance.BaseLoading.activeSelf));
+            ((TMP_InputField)EngineHost.GetField(AvatarLoader.Instance, "usernameField")).text = "Anna";
+            TestWorld.Click(confirm);
+            Assert.True(EngineHost.RunUntil(() => schoolLoaded == times));
+        }
+        EnterSchool(1);
+        Button logout = null;
+        EngineHost.Build(() =>
+        {
+            var settings = TestWorld.Add<SettingsUI>("Settings");
+            EngineHost.SetField(settings, "m_musicSlider", TestWorld.Add<Slider>("Music", settings.transform));
+            EngineHost.SetField(settings, "m_sfxSlider", TestWorld.Add<Slider>("SFX", settings.transform));
+            EngineHost.SetField(settings, "m_logoutButton", logout = TestWorld.Add<Button>("Logout", settings.transform));
+        });
+        EngineHost.RunFrames(1);
+        TestWorld.Click(logout);
+
+        Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LoginMaster>() != null));
+        var onLogin = (Delegate)typeof(SchoolEvents).GetField("OnLogin", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Assert.DoesNotContain(onLogin.GetInvocationList(), h => h.Target is Object o && o == null);
+        LoginMaster login = Object.FindObjectOfType<LoginMaster>();
+        LogIn(login, "anna.bianchi", "wrong");
+        Assert.True(EngineHost.RunUntil(() => ((Button)EngineHost.GetField(login, "_loginButton")).interactable));
+        Assert.True(login._wrongCredentials.GetCurrentAnimatorStateInfo(0).IsName("FadeOutText"));
+        EnterSchool(2);
+        Assert.Equal("BaseScene,Map01,Startup", Scenes());
     }
 
     [Fact]

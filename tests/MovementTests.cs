@@ -104,9 +104,13 @@ public class MovementTests
         Key("d", 1f);
         EngineHost.RunFor(1f);
         Assert.Equal(1.2f, anim.GetFloat("Speed"), 3);
-        Assert.Equal(1f, anim.GetFloat("RotSpeed"), 3);
+        Assert.Equal(-1f, anim.GetFloat("RotSpeed"), 3);
         Assert.True(anim.GetBool("IsRotating"));
-        Assert.InRange(player.transform.eulerAngles.y, 269f, 271f);
+        Assert.InRange(player.transform.eulerAngles.y, 89f, 91f);
+        Key("d", 0f);
+        Key("a", 1f);
+        EngineHost.RunFor(1f);
+        Assert.InRange(Mathf.DeltaAngle(0f, player.transform.eulerAngles.y), -1f, 1f);
 
         anim.deltaPosition = new Vector3(0, 0, 0.01f);
         EngineHost.RunFrames(10);
@@ -213,7 +217,7 @@ public class MovementTests
         Assert.Equal(0f, input.GetFixedRotation());
         Touch(trigger, 200 + 300, 300 + 400, EventTriggerType.Drag);
         Assert.Equal(new Vector3(260, 380, 0), knob.position);
-        Assert.Equal(0.6f, input.GetFixedRotation(), 4);
+        Assert.Equal(-0.6f, input.GetFixedRotation(), 4);
         Assert.Equal(0.8f, input.GetFixedMovement(), 4);
         EngineHost.RunFor(0.5f);
         Assert.True(input.GetComponent<Animator>().GetBool("IsWalking"));

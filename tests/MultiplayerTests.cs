@@ -8,9 +8,11 @@ using ReadyPlayerMe.AvatarCreator;
 using ReadyPlayerMe.Core;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.UI;
 using Xunit;
 using Zenroro.ReadyPlayerMe;
@@ -101,10 +103,16 @@ public class MultiplayerTests
 
     private NetworkObject LocalPlayerObject => _net.NetRunner.GetPlayerObject(_net.NetRunner.LocalPlayer);
 
-    /// <summary>What the scene holds for the avatar loads: loading overlay, event system, main camera and the AvatarLoader.</summary>
+    /// <summary>What the scene holds for the avatar loads and the walk: loading overlay, event system, main camera, audio and the AvatarLoader.</summary>
     private static void AvatarScene()
     {
         EngineHost.SetField(TestWorld.Add<LoadingCanvasUI>("Loading Canvas"), "m_baseLoading", new GameObject("Base Loading"));
+        EngineHost.SetField(TestWorld.Add<AudioManager>("AudioManager"), "m_mixer", new AudioMixer());
+        TestWorld.Add<AudioSource>("RunningAudio");
+        var avatar = new RuntimeAnimatorController("Avatar", ("Speed", AnimatorControllerParameterType.Float), ("RotSpeed", AnimatorControllerParameterType.Float),
+            ("IsWalking", AnimatorControllerParameterType.Bool), ("IsRotating", AnimatorControllerParameterType.Bool), ("Wave", AnimatorControllerParameterType.Trigger));
+        avatar.States.Add(new AnimatorControllerState { name = "Idle", loop = true });
+        avatar.States.Add(new AnimatorControllerState { name = "Wave", trigger = "Wave", length = 2f });
         TestWorld.Add<EventSystem>("EventSystem");
         TestWorld.Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
         var loader = TestWorld.Add<AvatarLoader>("AvatarLoader");
@@ -113,8 +121,8 @@ public class MultiplayerTests
         placeholder.AddComponent<Animator>().avatar = new Avatar("MasculineAnimationAvatar");
         var fields = new (string, object)[]
         {
-            ("avatarPlaceholder", EngineHost.MarkPrefab(placeholder)), ("femaleAnimatorController", new RuntimeAnimatorController("Female")),
-            ("maleAnimatorController", new RuntimeAnimatorController("Male")), ("menuCamera", new GameObject("Menu Camera")),
+            ("avatarPlaceholder", EngineHost.MarkPrefab(placeholder)), ("femaleAnimatorController", avatar),
+            ("maleAnimatorController", avatar), ("menuCamera", new GameObject("Menu Camera")),
             ("renderTexture", new GameObject("Render Texture")), ("usernameField", TestWorld.Add<TMP_InputField>("Username", t)),
             ("customizeAvatarButton", TestWorld.Add<Button>("Customize", t)), ("confirmAvatarButton", TestWorld.Add<Button>("Confirm", t)),
             ("menuAvatarButton", TestWorld.Add<Button>("Avatar Menu Button", new GameObject("HUD").transform)),
@@ -124,19 +132,21 @@ public class MultiplayerTests
         foreach (var (field, value) in fields) EngineHost.SetField(loader, field, value);
     }
 
-    /// <summary>The networked player prefab: its controller with the PlayerUtils prefab and a hidden name tag, and the animator sync.</summary>
+    /// <summary>The networked player prefab: its controller with the PlayerUtils prefab (input) and a hidden name tag, the animator and transform syncs.</summary>
     private static NetworkObject PlayerPrefab()
     {
         var player = new GameObject("Player");
         player.AddComponent<CharacterController>();
         var controller = player.AddComponent<PlayerControllerMultiplayer>();
         player.AddComponent<NetworkAnimatorSync>();
+        player.AddComponent<NetworkTransform>();
         var tag = new GameObject("Name Tag");
         tag.transform.SetParent(player.transform);
         tag.SetActive(false);
         EngineHost.SetField(controller, "UsernameText", TestWorld.Add<TextMeshProUGUI>("Username", tag.transform));
         var utils = new GameObject("PlayerUtils");
         new GameObject("TpsCamera").transform.SetParent(utils.transform);
+        utils.AddComponent<InputManager>();
         EngineHost.SetField(controller, "PlayerUtils", EngineHost.MarkPrefab(utils));
         var obj = player.AddComponent<NetworkObject>();
         EngineHost.MarkPrefab(player);
@@ -260,38 +270,23 @@ public class MultiplayerTests
     }
 
     [Fact]
-    public void AnimatorValuesOfTheInputAuthorityReachTheOthersAndItsTriggerRpcFiresOnThem()
+    public void TheOwnersWalkAndAnimatorReachTheOtherClientsCopyAndItsTriggerRpcFiresThere()
     {
         Fresh();
-        NetworkRunner mine = Client(), theirs = Client();
-        var controller = new RuntimeAnimatorController("Avatar", ("Speed", AnimatorControllerParameterType.Float), ("Steps", AnimatorControllerParameterType.Int),
-            ("IsWalking", AnimatorControllerParameterType.Bool), ("Wave", AnimatorControllerParameterType.Trigger));
-        controller.States.Add(new AnimatorControllerState { name = "Idle", loop = true });
-        controller.States.Add(new AnimatorControllerState { name = "Wave", trigger = "Wave", length = 2f });
-        NetworkObject prefab = null;
-        EngineHost.Build(() =>
-        {
-            var go = new GameObject("Avatar");
-            go.AddComponent<Animator>().runtimeAnimatorController = controller;
-            go.AddComponent<NetworkAnimatorSync>();
-            prefab = go.AddComponent<NetworkObject>();
-            EngineHost.MarkPrefab(go);
-        });
-        var sync = mine.Spawn(prefab, inputAuthority: mine.LocalPlayer).GetComponent<NetworkAnimatorSync>();
-        NetworkAnimatorSync copy = Object.FindObjectsOfType<NetworkAnimatorSync>().Single(s => s.Runner == theirs);
-        Animator animator = sync.GetComponent<Animator>(), copied = copy.GetComponent<Animator>();
-        sync.Initialize(animator);
-        animator.SetFloat("Speed", 0.8f);
-        animator.SetInteger("Steps", 3);
-        animator.SetBool("IsWalking", true);
-        EngineHost.RunFrames(3);
-        Assert.Equal(0.8f, copied.GetFloat("Speed"));
-        Assert.Equal(3, copied.GetInteger("Steps"));
+        StaticheFusion.uriLocalAvatar = Mario;
+        var (mine, copy) = JoinBesideAnotherClient();
+        Assert.True(EngineHost.RunUntil(() => AvatarOf(mine) != null && AvatarOf(copy) != null && mine.gameObject.activeSelf));
+        Animator animator = mine.GetComponent<Animator>(), copied = copy.GetComponent<Animator>();
+        InputState.Change("<Keyboard>/w", 1f);
+        animator.deltaPosition = new Vector3(0, 0, 0.02f);
+        EngineHost.RunFor(1f);
         Assert.True(copied.GetBool("IsWalking"));
+        Assert.True(mine.transform.position.z > 5.5f);
+        Assert.InRange(Vector3.Distance(mine.transform.position, copy.transform.position), 0f, 0.05f);
 
         int wave = Animator.StringToHash("Wave");
-        sync.SetTriggerRPC(wave);
-        copy.SetTriggerRPC(wave);
+        mine.GetComponent<NetworkAnimatorSync>().SetTriggerRPC(wave);
+        copy.GetComponent<NetworkAnimatorSync>().SetTriggerRPC(wave);
         Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
         Assert.True(copied.GetCurrentAnimatorStateInfo(0).IsName("Wave"));
     }

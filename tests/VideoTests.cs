@@ -130,6 +130,19 @@ public class VideoTests
         Assert.True(Btn(master, "JoinBtn").gameObject.activeSelf);
     }
 
+    [Fact]
+    public void AColleagueLeavingTurnsOffOnlyTheirPreview()
+    {
+        AgoraMaster master = Call("aula-3");
+        TestWorld.Click(Btn(master, "JoinBtn"));
+        var leaving = new Peer("aula-3", 42);
+        new Peer("aula-3", 43);
+        leaving.Engine.LeaveChannel();
+        bool On(string preview) => master.FaceContainer.Find(preview).GetComponent<VideoSurface>().IsEnabled;
+        Assert.False(On("42"));
+        Assert.True(On("43") && On("LocalUser"));
+    }
+
     // ---- streaming displays (AgoraController) ----
 
     private static AgoraController Stream(string appId, string channel)

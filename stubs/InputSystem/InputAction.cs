@@ -15,6 +15,7 @@ namespace UnityEngine.InputSystem
         {
             public string Path, Part;
             public float Value;
+            public bool Invert;
         }
 
         private readonly List<Binding> m_bindings = new List<Binding>();
@@ -34,7 +35,7 @@ namespace UnityEngine.InputSystem
             if (binding != null) AddBinding(binding, null);
         }
 
-        internal void AddBinding(string path, string part) => m_bindings.Add(new Binding { Path = path, Part = part });
+        internal void AddBinding(string path, string part, bool invert = false) => m_bindings.Add(new Binding { Path = path, Part = part, Invert = invert });
 
         public TValue ReadValue<TValue>() where TValue : struct => enabled ? Convert<TValue>(m_value) : default;
 
@@ -85,6 +86,7 @@ namespace UnityEngine.InputSystem
             {
                 object v = Match(b.Path, path, value);
                 if (v == null) continue;
+                if (b.Invert) v = -Convert<float>(v);
                 if (b.Part == null) { SetValue(v); continue; }
                 b.Value = Convert<float>(v);
                 SetValue(m_bindings.Where(p => p.Part == "positive").Sum(p => p.Value) - m_bindings.Where(p => p.Part == "negative").Sum(p => p.Value));

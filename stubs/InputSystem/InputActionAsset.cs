@@ -33,7 +33,7 @@ namespace UnityEngine.InputSystem
         public IReadOnlyList<InputActionMap> actionMaps => m_maps;
         public InputAction this[string actionNameOrId] => FindAction(actionNameOrId, true);
 
-        /// <summary>Builds the asset from its .inputactions JSON (maps, actions, bindings; 1D-axis composites).</summary>
+        /// <summary>Builds the asset from its .inputactions JSON (maps, actions, bindings; 1D-axis composites; the invert processor).</summary>
         public static InputActionAsset FromJson(string json)
         {
             var asset = CreateInstance<InputActionAsset>();
@@ -49,7 +49,7 @@ namespace UnityEngine.InputSystem
                 {
                     if ((bool?)b["isComposite"] == true) continue;
                     string part = (bool?)b["isPartOfComposite"] == true ? ((string)b["name"]).ToLowerInvariant() : null;
-                    map.FindAction((string)b["action"], true).AddBinding((string)b["path"], part);
+                    map.FindAction((string)b["action"], true).AddBinding((string)b["path"], part, (string)b["processors"] == "invert");
                 }
                 asset.m_maps.Add(map);
             }

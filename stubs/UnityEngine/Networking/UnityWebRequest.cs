@@ -20,6 +20,10 @@ namespace UnityEngine.Networking
         private UnityWebRequestAsyncOperation m_op;
         private long m_downloaded, m_total;
         private volatile bool m_uploaded;
+        private bool m_disposed;
+        private DownloadHandler m_downloadHandler;
+        private Result m_result;
+        private string m_error;
         internal byte[] m_body;
         internal string m_contentType;
 
@@ -33,10 +37,10 @@ namespace UnityEngine.Networking
 
         public string url { get; set; }
         public string method { get; set; }
-        public DownloadHandler downloadHandler { get; set; }
+        public DownloadHandler downloadHandler { get => Live(m_downloadHandler); set => m_downloadHandler = value; }
         public bool isDone { get; private set; }
-        public Result result { get; private set; }
-        public string error { get; private set; }
+        public Result result => Live(m_result);
+        public string error => Live(m_error);
         public long responseCode { get; private set; }
         public ulong downloadedBytes => (ulong)Interlocked.Read(ref m_downloaded);
         public float downloadProgress => isDone ? 1f : m_total > 0 ? (float)Interlocked.Read(ref m_downloaded) / m_total : 0f;
@@ -141,8 +145,8 @@ namespace UnityEngine.Networking
 
         private void End(Result outcome, string message)
         {
-            result = outcome;
-            error = message;
+            m_result = outcome;
+            m_error = message;
             isDone = true;
             m_op?.Complete();
         }
@@ -154,7 +158,14 @@ namespace UnityEngine.Networking
             End(Result.ConnectionError, "Request aborted");
         }
 
-        public void Dispose() => Abort();
+        public void Dispose()
+        {
+            Abort();
+            m_disposed = true;
+        }
+
+        // As in Unity, a disposed request's members throw.
+        private T Live<T>(T value) => m_disposed ? throw new ObjectDisposedException(nameof(UnityWebRequest)) : value;
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation

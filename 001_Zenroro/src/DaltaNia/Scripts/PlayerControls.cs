@@ -24,9 +24,9 @@ public class PlayerControls
                 { ""name"": ""positive"", ""path"": ""<Keyboard>/w"", ""action"": ""Move"", ""isPartOfComposite"": true },
                 { ""name"": """", ""path"": ""<Gamepad>/leftStick/y"", ""action"": ""Move"" },
                 { ""name"": ""1D Axis"", ""path"": ""1DAxis"", ""action"": ""Rotate"", ""isComposite"": true },
-                { ""name"": ""negative"", ""path"": ""<Keyboard>/a"", ""action"": ""Rotate"", ""isPartOfComposite"": true },
-                { ""name"": ""positive"", ""path"": ""<Keyboard>/d"", ""action"": ""Rotate"", ""isPartOfComposite"": true },
-                { ""name"": """", ""path"": ""<Gamepad>/leftStick/x"", ""action"": ""Rotate"" },
+                { ""name"": ""negative"", ""path"": ""<Keyboard>/d"", ""action"": ""Rotate"", ""isPartOfComposite"": true },
+                { ""name"": ""positive"", ""path"": ""<Keyboard>/a"", ""action"": ""Rotate"", ""isPartOfComposite"": true },
+                { ""name"": """", ""path"": ""<Gamepad>/leftStick/x"", ""action"": ""Rotate"", ""processors"": ""invert"" },
                 { ""name"": """", ""path"": ""<Keyboard>/leftShift"", ""action"": ""Sprint"" },
                 { ""name"": """", ""path"": ""<Gamepad>/leftStickPress"", ""action"": ""Sprint"" }
             ]

@@ -464,8 +464,7 @@ namespace Zenroro.SchoolMetaverse.AreaInsegnanti
             public override void OnUserOffline(RtcConnection connection, uint uid, USER_OFFLINE_REASON_TYPE reason)
             {
                 foreach (Transform _child in _videoSample.FaceContainer) { 
-                    // This disables every preview, including the local one, not only the preview
-                    // of the user who left.
+                    if (_child.name != uid.ToString()) continue;
                     _child.gameObject.GetComponent<VideoSurface>().SetEnable(false);
                 }
             }

@@ -14,6 +14,11 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase
             SetMinDistance();
             SchoolEvents.OnLogin += SetMaxDistance;
         }
+
+        private void OnDestroy()
+        {
+            SchoolEvents.OnLogin -= SetMaxDistance;
+        }
     
         private void SetMinDistance()
         {

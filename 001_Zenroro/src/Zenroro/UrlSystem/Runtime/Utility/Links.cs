@@ -43,11 +43,12 @@ namespace Zenroro.UrlSystem.Runtime.Utility
                         Debug.LogError($"URL table unreadable: {e.Message}\n");
                     }
                 }
+                string error = request.error;
                 request.Dispose();
 
                 if (urls == null)
                 {
-                    Debug.LogError($"URL table not loaded from {TableUrl}: {request.error}\n");
+                    Debug.LogError($"URL table not loaded from {TableUrl}: {error}\n");
                     OnUrlsFailed?.Invoke();
                     return;
                 }

@@ -7,7 +7,5 @@ namespace Cinemachine
     public class CinemachineVirtualCamera : MonoBehaviour
     {
         [SerializeField] private int m_Priority = 10;
-
-        public int Priority { get => m_Priority; set => m_Priority = value; }
     }
 }

@@ -28,7 +28,6 @@ namespace Fusion
         public PlayerRef InputAuthority { get; internal set; }
         public PlayerRef StateAuthority { get; internal set; }
         public bool HasInputAuthority => Runner != null && Runner.IsRunning && InputAuthority == Runner.LocalPlayer;
-        public bool HasStateAuthority => Runner != null && Runner.IsRunning && StateAuthority == Runner.LocalPlayer;
     }
 
     public struct Changed<T> where T : NetworkBehaviour
@@ -60,7 +59,6 @@ namespace Fusion
         public NetworkObject Object { get => m_object ??= GetComponentInParent<NetworkObject>(); internal set => m_object = value; }
 
         public virtual void Spawned() { }
-        public virtual void Despawned(NetworkRunner runner, bool hasState) { }
         public virtual void FixedUpdateNetwork() { }
 
         /// <summary>Storage of the [Networked] property that calls it (`ref T X => ref MakeRef&lt;T&gt;()`).</summary>

@@ -123,14 +123,12 @@ namespace Fusion
             Spawn(prefab.GetComponent<NetworkObject>(), position, rotation, inputAuthority).GetComponent<T>();
 
         /// <summary>
-        /// Calls Despawned on the object's behaviours and destroys it, then its copies on the other runners;
+        /// Destroys the object, then its copies on the other runners;
         /// nothing for null or an object already despawned.
         /// </summary>
         public void Despawn(NetworkObject networkObject, bool allowPredicted = false)
         {
             if (networkObject == null || networkObject.Runner == null || !networkObject.Runner.m_objects.Remove(networkObject)) return;
-            foreach (NetworkBehaviour b in networkObject.Behaviours.Where(b => b != null))
-                Safe(() => b.Despawned(networkObject.Runner, networkObject.HasStateAuthority));
             SessionInfo session = networkObject.Runner.SessionInfo;
             if (session != null)
                 foreach (PlayerRef p in session.PlayerObjects.Where(p => p.Value == networkObject).Select(p => p.Key).ToArray()) session.PlayerObjects.Remove(p);

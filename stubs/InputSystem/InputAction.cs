@@ -22,7 +22,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionType type { get; }
-        public InputActionMap actionMap { get; internal set; }
         public InputActionPhase phase { get; private set; }
         public bool enabled => phase != InputActionPhase.Disabled;
         public event Action<CallbackContext> started, performed, canceled;

@@ -30,7 +30,6 @@ namespace UnityEngine.InputSystem
         private readonly List<InputActionMap> m_maps = new List<InputActionMap>();
         private string m_json;
 
-        public IReadOnlyList<InputActionMap> actionMaps => m_maps;
         public InputAction this[string actionNameOrId] => FindAction(actionNameOrId, true);
 
         /// <summary>Builds the asset from its .inputactions JSON (maps, actions, bindings; 1D-axis composites).</summary>
@@ -44,7 +43,7 @@ namespace UnityEngine.InputSystem
             {
                 var map = new InputActionMap((string)m["name"]) { asset = asset };
                 foreach (JToken a in m["actions"] ?? new JArray())
-                    map.m_actions.Add(new InputAction((string)a["name"], Enum.Parse<InputActionType>((string)a["type"] ?? "Value")) { actionMap = map });
+                    map.m_actions.Add(new InputAction((string)a["name"], Enum.Parse<InputActionType>((string)a["type"] ?? "Value")));
                 foreach (JToken b in m["bindings"] ?? new JArray())
                 {
                     if ((bool?)b["isComposite"] == true) continue;

@@ -12,15 +12,11 @@ namespace ReadyPlayerMe.AvatarCreator
     {
         public event Action<string> AvatarSaved;
 
-        /// <summary>The avatar being made in this session; null after a restart.</summary>
-        public string AvatarId { get; private set; }
-
-        public void RefreshCreator() => AvatarId = null;
+        public void RefreshCreator() { }
 
         /// <summary>Host: the user saves the avatar they made.</summary>
         public void SaveAvatar(string avatarId)
         {
-            AvatarId = avatarId;
             AvatarSaved?.Invoke(avatarId);
         }
     }

@@ -10,9 +10,6 @@ namespace UnityEngine
     {
         public string functionName { get; set; }
         public float time { get; set; }
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public string stringParameter { get; set; }
         public Object objectReferenceParameter { get; set; }
 
         internal AnimationEvent Copy() => (AnimationEvent)MemberwiseClone();
@@ -88,16 +85,14 @@ namespace UnityEngine
     {
         private readonly string m_name, m_tag;
 
-        internal AnimatorStateInfo(AnimatorControllerState state, float normalizedTime)
+        internal AnimatorStateInfo(AnimatorControllerState state)
         {
             m_name = state.name;
             m_tag = state.tag;
             length = state.length;
-            this.normalizedTime = normalizedTime;
         }
 
         public float length { get; }
-        public float normalizedTime { get; }
         public bool IsName(string name) => m_name != null && m_name == name;
         public bool IsTag(string tag) => m_tag != null && m_tag == tag;
     }

@@ -26,7 +26,6 @@ namespace UnityEngine
         public float speed { get => m_Speed; set => m_Speed = value; }
         /// <summary>Root motion of the last frame: zero unless the host sets it.</summary>
         public Vector3 deltaPosition { get; set; }
-        public Quaternion deltaRotation { get; set; } = Quaternion.identity;
         public AnimatorControllerParameter[] parameters => m_Controller == null ? new AnimatorControllerParameter[0] : m_Controller.Parameters.ToArray();
 
         /// <summary>CRC-32 of the name, as Unity hashes it.</summary>
@@ -62,8 +61,6 @@ namespace UnityEngine
         public void SetBool(int id, bool value) => Set(id, null, value ? 1 : 0);
         public bool GetBool(string name) => Get(StringToHash(name), name) != 0;
         public bool GetBool(int id) => Get(id, null) != 0;
-        public void ResetTrigger(string name) => Set(StringToHash(name), name, 0);
-        public void ResetTrigger(int id) => Set(id, null, 0);
         public void SetTrigger(string name) => SetTrigger(StringToHash(name), name);
         public void SetTrigger(int id) => SetTrigger(id, null);
 
@@ -88,8 +85,7 @@ namespace UnityEngine
         {
             AnimatorControllerState state = Current(layerIndex);
             if (state == null) return default;
-            float t = m_layers.TryGetValue(layerIndex, out var c) ? (Time.time - c.start) * m_Speed / Math.Max(state.length, 1e-4f) : 0f;
-            return new AnimatorStateInfo(state, t);
+            return new AnimatorStateInfo(state);
         }
 
         public void Play(string stateName) => Play(stateName, -1);

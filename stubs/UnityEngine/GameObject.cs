@@ -130,9 +130,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public void SendMessage(string methodName) => EngineHost.SendMessage(this, methodName, null);
-        public void SendMessage(string methodName, object value) => EngineHost.SendMessage(this, methodName, value);
-
         public static GameObject Find(string name)
         {
             string[] path = name.Trim('/').Split('/');

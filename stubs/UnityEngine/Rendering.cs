@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 
     public class Camera : Behaviour
     {
@@ -18,8 +18,6 @@ namespace UnityEngine
         /// <summary>The first enabled camera, on an active object, tagged "MainCamera".</summary>
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
 
-        public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
-        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
         public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
         public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
         public float aspect => (float)Screen.width / Screen.height;
@@ -77,7 +75,6 @@ namespace UnityEngine
         private bool m_instanced;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public Material sharedMaterial { get => m_Material; set { m_Material = value; m_instanced = false; } }
 
         /// <summary>This renderer's own material: the shared one is copied on first use, as Unity does.</summary>
         public Material material
@@ -123,7 +120,6 @@ namespace UnityEngine
     {
         [SerializeField] private LOD[] m_LODs;
 
-        public int lodCount => m_LODs.Length;
         public void SetLODs(LOD[] lods) => m_LODs = (LOD[])lods.Clone();
         public LOD[] GetLODs() => (LOD[])m_LODs.Clone();
         public void RecalculateBounds() { }

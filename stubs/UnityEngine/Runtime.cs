@@ -43,7 +43,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+    public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11 }
 
     public static class Application
     {
@@ -104,7 +104,7 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha0 = 48, A = 97, LeftShift = 304, Mouse0 = 323 }
+    public enum KeyCode { Space = 32 }
 
     /// <summary>Legacy input: the host presses keys for the current frame and holds keys down.</summary>
     public static class Input
@@ -163,20 +163,6 @@ namespace UnityEngine
         private readonly Func<bool> m_predicate;
         public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
         public override bool keepWaiting => !m_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float m_end;
-        public WaitForSecondsRealtime(float time) { m_end = Time.unscaledTime + time; }
-        public override bool keepWaiting => Time.unscaledTime < m_end - 1e-5f;
     }
 
     public class AsyncOperation : YieldInstruction

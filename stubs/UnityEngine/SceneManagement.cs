@@ -40,9 +40,6 @@ namespace UnityEngine.SceneManagement
         private static Scene s_active;
         internal static Scene DontDestroyScene;
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-
         public static int sceneCount => s_scenes.Count - 1;
         public static int sceneCountInBuildSettings => s_builders.Count;
 
@@ -53,8 +50,6 @@ namespace UnityEngine.SceneManagement
             s_scenes.Clear();
             s_builders.Clear();
             s_pending.Clear();
-            sceneLoaded = null;
-            sceneUnloaded = null;
             DontDestroyScene = Create("DontDestroyOnLoad");
             s_active = Create(first);
         }
@@ -133,7 +128,6 @@ namespace UnityEngine.SceneManagement
                 EngineHost.s_buildingScene = previous;
             }
             Debug.Log($"[Scene] loaded {name} ({mode})");
-            sceneLoaded?.Invoke(scene, mode);
             return scene;
         }
 
@@ -145,7 +139,6 @@ namespace UnityEngine.SceneManagement
             s_scenes.Remove(scene.handle);
             if (s_active == scene) s_active = AllScenes().FirstOrDefault(s => s != DontDestroyScene);
             Debug.Log($"[Scene] unloaded {name}");
-            sceneUnloaded?.Invoke(scene);
         }
     }
 }

@@ -35,7 +35,6 @@ namespace UnityEngine.Video
         }
 
         public RenderTexture targetTexture { get => m_TargetTexture; set => m_TargetTexture = value; }
-        public bool isLooping { get => m_Looping; set => m_Looping = value; }
         public bool isPrepared { get; private set; }
         public bool isPlaying => !double.IsNaN(m_playStart);
         public uint width { get; private set; }

@@ -226,19 +226,6 @@ public class InfoPointTests
         Assert.Empty(EngineHost.Exceptions);
     }
 
-    [Fact]
-    public void NewsKioskWithUnparsableJsonListsNothing()
-    {
-        TestWorld.Start();
-        StaticSchoolData.id_scuola = "BRK500";
-        NewsTrigger kiosk = BuildNewsKiosk();
-        Player().position = kiosk.transform.position;
-        Assert.True(EngineHost.RunUntil(() => EngineHost.Logs.Any(l => l.Contains("Invalid JSON provided."))));
-        EngineHost.RunFrames(2);
-        Assert.Empty(Object.FindObjectOfType<NewsPanel>().newsPanel.GetComponentsInChildren<NewsItemUI>());
-        Assert.Empty(EngineHost.Exceptions);
-    }
-
     private static RuntimeAnimatorController Controller(string name, AnimatorControllerParameterType type, params string[] states)
     {
         var controller = new RuntimeAnimatorController(name, states.Select(s => (s, type)).ToArray());

@@ -93,24 +93,6 @@ public class MediaTests
         Assert.True(!player.isPlaying && player.time == 0 && progress.value == 0);
     }
 
-    [Fact]
-    public void VideoLibraryDownloadFailureLeavesItEmptyWithoutAnException()
-    {
-        string data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid())).FullName;
-        File.WriteAllText(Path.Combine(data, "urls.json"), "{ \"get-on-demand-videos\": \"{base}status/500\" }");
-        using var server = new SchoolServer.Server(0, data);
-        server.Start();
-        TestWorld.Start(loadLinks: false);
-        Links.TableUrl = server.BaseUrl + "urls";
-        Links.Initialize();
-        Assert.True(EngineHost.RunUntil(() => Links.IsLoaded));
-
-        BuildLibrary(TestWorld.Add<VideoPlayer>("Player")).gameObject.SetActive(true);
-        Assert.True(EngineHost.RunUntil(() => !_loading.activeSelf));
-        Assert.True(_cards.childCount == 0 && !_videos.activeSelf);
-        Assert.Empty(EngineHost.Exceptions);
-    }
-
     /// <summary>Points the on-demand runtime at a server (as the settings asset would).</summary>
     private static void Settings(string baseUrl)
     {

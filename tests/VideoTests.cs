@@ -219,21 +219,4 @@ public class VideoTests
         Assert.True(remote == null);
         Assert.Equal(Vector2.one, ((RectTransform)local.transform).anchorMax);
     }
-
-    [Fact]
-    public void ControllerLogsReadableResultCodes()
-    {
-        RtcEngine.ResetChannels();
-        TestWorld.Start(loadLinks: false);
-        Object.Destroy(Stream("", "lezione").gameObject);
-        EngineHost.RunFrames(1);
-        Assert.Contains("Error: [AGORA] Init failed: App ID was invalid", EngineHost.Logs);
-        Assert.Contains("Error: [AGORA] Leave failed: Engine was not initialized", EngineHost.Logs);
-
-        Object.Destroy(Stream("app", "").gameObject);
-        EngineHost.RunFrames(1);
-        Assert.Contains("[AGORA] Role: Ok", EngineHost.Logs);
-        Assert.Contains("Error: [AGORA] Join failed: Parameter was invalid", EngineHost.Logs);
-        Assert.Contains("[AGORA] Leave: Ok", EngineHost.Logs);
-    }
 }

@@ -206,9 +206,8 @@ public class NewsPanel : MonoBehaviour
 
     private void ParseJSON(string jsonString, bool isDocument)
     {
-        // DeserializeJSON returns null for invalid JSON; then nothing is listed.
+        // DeserializeJSON can return null, and reading news or documents then throws.
         currentData = jsonHandler.DeserializeJSON(jsonString);
-        if (currentData == null) return;
 
         if (!isDocument)
         {

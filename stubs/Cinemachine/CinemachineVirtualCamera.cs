@@ -1,11 +1,8 @@
-// Stand-in for Cinemachine's CinemachineVirtualCamera (not the real package): a camera shot that
-// holds its priority; nothing moves the main camera.
+// Stand-in for Cinemachine's CinemachineVirtualCamera (not the real package): a camera shot;
+// nothing moves the main camera.
 using UnityEngine;
 
 namespace Cinemachine
 {
-    public class CinemachineVirtualCamera : MonoBehaviour
-    {
-        [SerializeField] private int m_Priority = 10;
-    }
+    public class CinemachineVirtualCamera : MonoBehaviour { }
 }

@@ -3,7 +3,7 @@ using UnityEngine.InputSystem;
 
 public class PlayerControls
 {
-    public InputActionAsset asset { get; }
+    private InputActionAsset asset { get; }
     private readonly InputAction m_PlayerCamFixed_Move, m_PlayerCamFixed_Rotate, m_PlayerCamFixed_Sprint;
 
     public PlayerControls()

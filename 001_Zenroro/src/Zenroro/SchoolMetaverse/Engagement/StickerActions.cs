@@ -5,13 +5,12 @@ namespace Zenroro.SchoolMetaverse.Engagement
 {
     public class StickerActions
     {
-        public InputActionAsset asset { get; }
         private readonly InputActionMap m_Selection;
         private readonly InputAction m_Selection_Select;
 
         public StickerActions()
         {
-            asset = InputActionAsset.FromJson(@"{
+            InputActionAsset asset = InputActionAsset.FromJson(@"{
     ""name"": ""StickerActions"",
     ""maps"": [
         {

@@ -117,11 +117,7 @@ namespace Zenroro.Runtime.Agora.UI.Graphics
             var content = new Dictionary<string, string>();
             content.Add("school_id", StaticSchoolData.id_scuola);
 
-            // A failed request throws (its error is logged); Configure then gets no JSON and shows
-            // no cards.
-            string json = null;
-            try { json = await CreateRequest.Request(url, content, null, null); }
-            catch (CreateRequest.UnityWebRequestException) { }
+            string json = await CreateRequest.Request(url, content, null, null);
 
             Configure(json);
         }

@@ -26,7 +26,6 @@ namespace Fusion
 
         public NetworkRunner Runner { get; internal set; }
         public PlayerRef InputAuthority { get; internal set; }
-        public PlayerRef StateAuthority { get; internal set; }
         public bool HasInputAuthority => Runner != null && Runner.IsRunning && InputAuthority == Runner.LocalPlayer;
     }
 

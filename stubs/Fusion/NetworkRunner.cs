@@ -106,7 +106,6 @@ namespace Fusion
             obj.Prefab = prefab;
             obj.Source = source;
             obj.InputAuthority = inputAuthority;
-            obj.StateAuthority = source != null ? source.StateAuthority : LocalPlayer;
             obj.Behaviours = obj.GetComponentsInChildren<NetworkBehaviour>(true);
             foreach (NetworkBehaviour b in obj.Behaviours)
             {

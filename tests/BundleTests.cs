@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using TMPro;
@@ -7,6 +8,8 @@ using UnityEngine.UI;
 using Xunit;
 using Zenroro.SchoolMetaverse.StrutturaBase;
 using Zenroro.SchoolMetaverse.StrutturaBase.Loading;
+using Zenroro.SchoolMetaverse.Utility;
+using Zenroro.UrlSystem.Runtime.Utility;
 
 public class BundleTests
 {
@@ -66,7 +69,7 @@ public class BundleTests
         TestWorld.Start();
         Build();
         Assert.True(EngineHost.RunUntil(() => _size.text != ""));
-        Assert.Equal("Download 5.86 KB?", _size.text);
+        Assert.Equal("Download 5.57 KB?", _size.text);
         Assert.Equal(0, _loaded);
 
         TestWorld.Click(_ui.StartButton);
@@ -122,6 +125,56 @@ public class BundleTests
         EngineHost.RunFor(1f);
         Assert.Equal(0, _loaded);
     });
+
+    [Fact]
+    public void DestroyedWhileDownloadingItNeitherSavesNorRaisesTheLoad() => Run(() =>
+    {
+        TestWorld.Start();
+        Build();
+        Assert.True(EngineHost.RunUntil(() => _size.text != ""));
+        TestWorld.Click(_ui.StartButton);
+        Object.Destroy(Object.FindObjectOfType<BundleManager>());
+        EngineHost.RunFor(2f);
+        Assert.Equal(0, _loaded);
+        Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "BundleVersion.json")));
+    });
+
+    [Fact]
+    public void AFailedSizeRequestOrBundleShowsTheFailureAndSavesNothing() => Run(() =>
+    {
+        TestWorld.Start();
+        ((Dictionary<string, string>)typeof(Links).GetField("_urls", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))["get-bundle-size"] = TestWorld.Server.BaseUrl + "status/500";
+        Build();
+        Assert.True(EngineHost.RunUntil(() => _fail.activeSelf));
+
+        using var server = new SchoolServer.Server();
+        server.Start();
+        string folder = Directory.CreateDirectory(Path.Combine(server.StorageDir, "bundles", "macos")).FullName;
+        File.WriteAllText(Path.Combine(folder, "version.json"), "{\"scenes\":{\"map01\":3,\"gone\":1}}");
+        TestWorld.Start(loadLinks: false);
+        Links.TableUrl = server.BaseUrl + "urls";
+        Links.Initialize();
+        Build();
+        Assert.True(EngineHost.RunUntil(() => _size.text != ""));
+        TestWorld.Click(_ui.StartButton);
+        Assert.True(EngineHost.RunUntil(() => _info.text == "fail"));
+        EngineHost.RunFor(1f);
+        Assert.Equal(0, _loaded);
+        Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "BundleVersion.json")));
+    });
+
+    [Fact]
+    public void SizesReadWithADotAndShowInTheirUnit()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("it-IT");
+        try
+        {
+            Assert.Equal(1500000f, SizeConverter.ConvertToByte("1.5 MB"));
+            Assert.Equal("500 MB", SizeConverter.ConvertToString(500 * 1024 * 1024));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
+    }
 
     [Fact]
     public void UpdateCheckOffersTheNewestVersionOnlyWhenItDiffers()

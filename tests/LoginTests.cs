@@ -105,7 +105,7 @@ public class LoginTests
         Assert.Equal("mario.rossi", StaticUserData.username);
         Assert.Equal("64f1a2b3c4d5e6f708192a3b", StaticUserData.avatar);
         Assert.Equal("mario.rossi", PlayerPrefs.GetString("Username"));
-        Assert.Equal("galileo123", PlayerPrefs.GetString("Password"));
+        Assert.Equal("", PlayerPrefs.GetString("Password"));
         Assert.False(((GameObject)EngineHost.GetField(login, "_logging")).activeSelf);
         Assert.Null(GameObject.Find("Image - Connecting"));
         Assert.True(SchoolEvents.IsLoggedIn);
@@ -131,10 +131,31 @@ public class LoginTests
         Assert.Equal(0, raised);
         Assert.Null(StaticSchoolData.id_scuola);
         Assert.Equal("", PlayerPrefs.GetString("Username"));
+
+        // A failed request gives the form back too.
+        ((Dictionary<string, string>)typeof(Zenroro.UrlSystem.Runtime.Utility.Links).GetField("_urls", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))["login"] = TestWorld.Server.BaseUrl + "status/500";
+        LogIn(login, "mario.rossi", "galileo123");
+        Assert.True(EngineHost.RunUntil(() => button.interactable));
+        Assert.False(((GameObject)EngineHost.GetField(login, "_logging")).activeSelf);
     }
 
     [Fact]
-    public void RememberedCredentialsFillTheFormAndTheToggleShowsThePassword()
+    public void RequestsSendTheAuthorizationAndEscapedValues()
+    {
+        TestWorld.Start();
+        string url = new SchoolServer.Server().BaseUrl;
+        using var listener = new System.Net.HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        _ = Zenroro.SchoolMetaverse.Utility.CreateRequest.Request(url, new Dictionary<string, string> { ["q"] = "a&b=c d" }, "Bearer t");
+        var context = listener.GetContext();
+        Assert.Equal("Bearer t", context.Request.Headers["Authorization"]);
+        Assert.Equal("a&b=c d", context.Request.QueryString["q"]);
+        context.Response.Close();
+    }
+
+    [Fact]
+    public void RememberedUsernameFillsTheFormAndTheToggleShowsThePassword()
     {
         Fresh();
         PlayerPrefs.SetString("Username", "anna.bianchi");
@@ -143,7 +164,8 @@ public class LoginTests
         EngineHost.Build(() => login = LoginForm());
         EngineHost.RunFrames(1);
         Assert.Equal("anna.bianchi", login.username.text);
-        Assert.Equal("volta456", login.password.text);
+        Assert.Equal("", login.password.text);
+        Assert.Equal("", PlayerPrefs.GetString("Password"));
 
         var show = (Toggle)EngineHost.GetField(login, "_showPassword");
         TestWorld.Click(show);

@@ -29,7 +29,7 @@ public static class UpdateChecker
     public static async Task<(bool hasUpdates, string targetUrl, Version targetVersion)> CheckForUpdates()
     {
         // Effettua la richiesta per ricevere le versioni disponibili
-        var versionsRequest = UnityWebRequest.Get(Links.GetUrl(k_getVersionsUrl));
+        using var versionsRequest = UnityWebRequest.Get(Links.GetUrl(k_getVersionsUrl));
         await versionsRequest.SendWebRequest();
 
         // On a network or HTTP failure the result reads as "no update", so callers cannot tell the
@@ -59,7 +59,7 @@ public static class UpdateChecker
 
         // Prepara la richiesta di download del file
         string url = Links.GetUrl(k_getFileUrl);
-        var downloadRequest = UnityWebRequest.Get(url);
+        using var downloadRequest = UnityWebRequest.Get(url);
         downloadRequest.SetRequestHeader("filename", onlineVersion.FileName);
 
         // Ritorna un updated con l'indirizzo finale del download e la versione

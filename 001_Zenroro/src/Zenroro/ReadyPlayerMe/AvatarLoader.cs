@@ -1124,14 +1124,14 @@ namespace Zenroro.ReadyPlayerMe
             SchoolEvents.OnCutsceneEnded -= ActivateControls;
         }
         /// <summary>
-        /// Username and avatar URL are URL-escaped before being sent as form fields.
+        /// Username and avatar URL are sent as parameters, which CreateRequest escapes.
         /// </summary>
         private async void SaveAvatarOnServer()
         {
             Dictionary<string, string> formFields = new Dictionary<string, string>();
 
-            formFields.Add("username", UnityWebRequest.EscapeURL(StaticUserData.username));
-            formFields.Add("avatar", UnityWebRequest.EscapeURL(StaticUserData.avatar));
+            formFields.Add("username", StaticUserData.username);
+            formFields.Add("avatar", StaticUserData.avatar);
 
             await CreateRequest.Request(Links.GetUrl(k_avatarKey), formFields);
         }

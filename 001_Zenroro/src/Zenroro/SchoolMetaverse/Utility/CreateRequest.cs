@@ -31,18 +31,16 @@ namespace Zenroro.SchoolMetaverse.Utility
             WWWForm wwwForm = new WWWForm();
 
             // Create a UnityWebRequest object to make the POST request
-            var unityWebRequest = UnityWebRequest.Post(url, wwwForm);
+            using var unityWebRequest = UnityWebRequest.Post(url, wwwForm);
 
-            // Append the parameters to the URL and escape the token
-            unityWebRequest.url = unityWebRequest.url + "?" + string.Join('&', (parameters ?? new Dictionary<string, string>()).Select(x => (x.Key + "=" + x.Value)))
+            // Append the escaped parameters to the URL and escape the token
+            unityWebRequest.url = unityWebRequest.url + "?" + string.Join('&', (parameters ?? new Dictionary<string, string>()).Select(x => (x.Key + "=" + UnityWebRequest.EscapeURL(x.Value))))
                 + "&token=" + UnityWebRequest.EscapeURL(k_token);
 
             // Check if an authorization header came and set it
             if (string.IsNullOrEmpty(authorization) == false)
             {
-                // The header name is sent exactly as written here, and any server reading it must
-                // use the same spelling.
-                unityWebRequest.SetRequestHeader("Autorization", authorization);
+                unityWebRequest.SetRequestHeader("Authorization", authorization);
             }
 
             // Check if a content type header came and set it

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -10,14 +11,14 @@ namespace Zenroro.SchoolMetaverse.Utility
         // Metodo per convertire una stringa in float
         public static float ConvertToByte(string size)
         {
-            // Units are decimal and the number is rounded before scaling, so "1.6 MB" gives
-            // 2000000. Strings without KB, MB or GB give 0, and float.Parse follows the current
-            // culture.
+            // Units are decimal and the bytes are rounded after scaling, so "1.6 MB" gives
+            // 1600000. Strings without KB, MB or GB give 0; the number is read with a dot
+            // whatever the current culture.
             float floatValue = size switch
             {
-                string value when value.Contains("KB") => (MathF.Round(float.Parse(size.Replace("KB", "").Trim())) * 1000),
-                string value when value.Contains("MB") => (MathF.Round(float.Parse(size.Replace("MB", "").Trim())) * 1000000),
-                string value when value.Contains("GB") => (MathF.Round(float.Parse(size.Replace("GB", "").Trim())) * 1000000000),
+                string value when value.Contains("KB") => MathF.Round(float.Parse(size.Replace("KB", "").Trim(), CultureInfo.InvariantCulture) * 1000),
+                string value when value.Contains("MB") => MathF.Round(float.Parse(size.Replace("MB", "").Trim(), CultureInfo.InvariantCulture) * 1000000),
+                string value when value.Contains("GB") => MathF.Round(float.Parse(size.Replace("GB", "").Trim(), CultureInfo.InvariantCulture) * 1000000000),
                 _ => 0,
             };
             return floatValue;
@@ -26,13 +27,12 @@ namespace Zenroro.SchoolMetaverse.Utility
         {
             //convert given float value of length into string
             string stringValue = "0";
-            // The unit is chosen from the digit count of the text form, while division uses powers
-            // of 1024; e.g. 5000000 has 7 characters, so it shows 4882.81 KB.
-            if (size.ToString().Length < 10)
+            // The unit is chosen from the size in powers of 1024; e.g. 5000000 shows 4.77 MB.
+            if (size < 1024 * 1024)
             {
                 stringValue = (Math.Round(size / (1024), 2)).ToString() + " KB";
             }
-            else if (size.ToString().Length < 13)
+            else if (size < 1024 * 1024 * 1024)
             {
                 stringValue = (Math.Round(size / (1024 * 1024), 2)).ToString() + " MB";
             }

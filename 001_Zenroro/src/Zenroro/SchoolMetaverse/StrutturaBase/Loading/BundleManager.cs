@@ -118,9 +118,8 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Loading
 
         private async Task<Versioning> GetVersion()
         {
-            // Each call replaces _cancellationTokenSource, so OnDestroy cancels whichever source
-            // was created last.
-            _cancellationTokenSource = new CancellationTokenSource();
+            // Reuses the caller's source, so OnDestroy cancels the caller's token as well.
+            _cancellationTokenSource ??= new CancellationTokenSource();
             CancellationToken token = _cancellationTokenSource.Token;
 
             // _platform ends with a slash, so this builds root + "macos/" + "version.json".
@@ -232,7 +231,12 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Loading
                 var request = UnityWebRequest.Get(Links.GetUrl(k_bundleSizeRootKey) + "?path=/" + _platform + item.Key + "/");
                 await request.SendWebRequest();
 
+                if (request.result != UnityWebRequest.Result.Success)
+                    return BundleState.None;
+
                 BundleSize bundleSize = JsonConvert.DeserializeObject<BundleSize>(request.downloadHandler.text);
+                if (bundleSize == null)
+                    return BundleState.None;
                 foreach (KeyValuePair<string, uint> innerItem in item.Value)
                 {
                     foreach (Bundle bundle in bundleSize.bundles)
@@ -272,10 +276,15 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Loading
             {
                 foreach (var innerItem in item.Value)
                 {
+                    bool loaded;
                     if (_bundles.ContainsKey(item.Key) == true && _bundles[item.Key].ContainsKey(innerItem.Key) == true)
-                        await DownloadBundle(item.Key, innerItem.Key, innerItem.Value);
+                        loaded = await DownloadBundle(item.Key, innerItem.Key, innerItem.Value);
                     else
-                        await RetrieveBundle(item.Key, innerItem.Key, innerItem.Value);
+                        loaded = await RetrieveBundle(item.Key, innerItem.Key, innerItem.Value);
+
+                    // A failed or cancelled bundle ends the load: nothing is saved or raised.
+                    if (loaded == false)
+                        return;
                 }
             }
 
@@ -300,9 +309,9 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Loading
             Destroy(_bundleUpdaterUI.gameObject, 3);
         }
 
-        public async Task DownloadBundle(string folder, string bundle, uint version)
+        public async Task<bool> DownloadBundle(string folder, string bundle, uint version)
         {
-            _cancellationTokenSource = new CancellationTokenSource();
+            _cancellationTokenSource ??= new CancellationTokenSource();
             CancellationToken token = _cancellationTokenSource.Token;
 
             // The cache is keyed by bundle name plus this hash. The version fills the last
@@ -324,7 +333,7 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Loading
                 if (token.IsCancellationRequested == true)
                 {
                     if (_debug) Debug.LogError("Token is cancelled");
-                    break;
+                    return false;
                 }
 
                 // Progress is the bytes of the bundles already finished plus the current request,
@@ -341,16 +350,17 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Loading
             {
                 if (_debug) Debug.LogError(request.error);
                 _bundleUpdaterUI.DisplayInfo(GetDescription("fail"));
-                return;
+                return false;
             }
 
             // Loads the bundle into memory; the returned object is not kept here.
             DownloadHandlerAssetBundle.GetContent(request);
+            return true;
         }
 
-        public async Task RetrieveBundle(string folder, string bundle, uint version)
+        public async Task<bool> RetrieveBundle(string folder, string bundle, uint version)
         {
-            _cancellationTokenSource = new CancellationTokenSource();
+            _cancellationTokenSource ??= new CancellationTokenSource();
             CancellationToken token = _cancellationTokenSource.Token;
 
             Hash128 hash = new Hash128(0, 0, 0, version);
@@ -370,17 +380,18 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Loading
             if (token.IsCancellationRequested == true)
             {
                 if (_debug) Debug.LogError("Token is cancelled");
-                return;
+                return false;
             }
 
             if (request.result != UnityWebRequest.Result.Success)
             {
                 if (_debug) Debug.LogError(request.error);
                 _bundleUpdaterUI.DisplayInfo(GetDescription("fail"));
-                return;
+                return false;
             }
 
             DownloadHandlerAssetBundle.GetContent(request);
+            return true;
         }
 
         /// <summary>

@@ -50,8 +50,8 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Login
             _loginButton.interactable = false;
             _logging.SetActive(true);
 
-            string username = UnityWebRequest.EscapeURL(this.username.text);
-            string password = UnityWebRequest.EscapeURL(this.password.text);
+            string username = this.username.text;
+            string password = this.password.text;
 
             Dictionary<string, string> parameters = new Dictionary<string, string>
             {
@@ -59,10 +59,20 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Login
                 {"password", password}
             };
 
-            string response = await CreateRequest.Request(Links.GetUrl(k_loginKey), parameters, null, "application/json");
+            string response = null;
+            try
+            {
+                response = await CreateRequest.Request(Links.GetUrl(k_loginKey), parameters, null, "application/json");
+            }
+            catch (CreateRequest.UnityWebRequestException)
+            {
+                // Already logged by the exception; the form is given back below.
+            }
 
             if (response == null)
             {
+                _loginButton.interactable = true;
+                _logging.SetActive(false);
                 return;
             }
 
@@ -106,13 +116,13 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Login
         private void SaveCredentials()
         {
             PlayerPrefs.SetString("Username", username.text);
-            PlayerPrefs.SetString("Password", password.text);
         }
 
         private void GetCredentials()
         {
             username.text = PlayerPrefs.GetString("Username");
-            password.text = PlayerPrefs.GetString("Password");
+            // The password is never stored; drop one an earlier version kept in plain text.
+            PlayerPrefs.DeleteKey("Password");
         }
 
         public void ShowPassword(bool isOn)

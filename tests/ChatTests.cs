@@ -302,6 +302,37 @@ public class ChatTests
     }
 
     [Fact]
+    public void ChatButtonWorksBeforeAnyTabAndAfterAnEarlierTabLeaves()
+    {
+        Start();
+        var toggle = (Button)EngineHost.GetField(_ui, "OpenCloseChat");
+        TestWorld.Click(toggle);
+        TestWorld.Click(toggle);
+        Connected();
+        ChatManager.Instance.JoinChannel("Aula1");
+        Run(() => Tab("Aula1")?.IsShowing == true);
+        Tab(School).Close();
+        Run(() => Tab(School) == null);
+        TestWorld.Click(toggle);
+        Tab("Aula1").Open();
+        Assert.True(Tab("Aula1").IsShowing);
+    }
+
+    [Fact]
+    public void ChatGoesOnWithoutTheWindowAndBesideADuplicateManager()
+    {
+        Start();
+        Connected();
+        new GameObject("# Chat Manager").AddComponent<ChatManager>();
+        UnityEngine.Object.Destroy(_ui.gameObject);
+        EngineHost.RunFrames(3);
+        Assert.Equal(new[] { true }, _status);
+        new Peer(this);
+        ChatRelay.Drop(Me);
+        Run(() => _status.Count == 3);
+    }
+
+    [Fact]
     public void ServerDropReconnectsAndDisablingDisconnects()
     {
         Start();

@@ -198,6 +198,7 @@ public class MultiplayerTests
         Assert.False(runner.IsRunning);
 
         Join();
+        Assert.NotSame(runner, runner = _net.NetRunner);
         _phases.Clear();
         runner.Shutdown(false, ShutdownReason.ConnectionTimeout);
         Assert.True(_reconnection.activeSelf);
@@ -206,7 +207,17 @@ public class MultiplayerTests
         Assert.True(EngineHost.RunUntil(() => _net.IsRunning));
         Assert.Equal(new[] { "Connecting", "Connected" }, _phases);
         Assert.False(_reconnection.activeSelf);
-        Assert.True(runner.IsRunning);
+        Assert.True(_net.NetRunner.IsRunning);
+    }
+
+    [Fact]
+    public void ADuplicateControllerLeavesTheFirstInPlace()
+    {
+        Fresh();
+        EngineHost.Build(() => Controller(RunnerPrefab()));
+        TestWorld.Add<CustomNetController>("Copy");
+        EngineHost.RunFrames(1);
+        Assert.Same(_net, CustomNetController._instance);
     }
 
     [Fact]
@@ -345,6 +356,9 @@ public class MultiplayerTests
         TestWorld.Click(stand);
         Assert.True(!SeatsManager.IsSitting && seat.gameObject.activeSelf);
         Assert.True(sit.gameObject.activeSelf && !stand.gameObject.activeSelf);
+        NetworkSeatsHelper.Instance.RPC_SetSeatAvailable(0, false);
+        TestWorld.Click(sit);
+        Assert.False(SeatsManager.IsSitting);
     }
 
     [Fact]
@@ -360,8 +374,8 @@ public class MultiplayerTests
             var go = new GameObject("Jumper");
             var body = go.AddComponent<Rigidbody>();
             body.useGravity = false;
+            var input = go.AddComponent<PlayerInput>();
             prefab = go.AddComponent<CustomPlayer>();
-            var input = go.GetComponent<PlayerInput>();
             input.actions = actions;
             EngineHost.SetField(prefab, "input", input);
             EngineHost.SetField(prefab, "body", body);

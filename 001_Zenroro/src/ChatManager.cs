@@ -84,6 +84,8 @@ public class ChatManager : MonoBehaviour, IChatClientListener
 
     private void OnEnable()
     {
+        // A duplicate that the singleton guard destroys leaves the shared client alone.
+        if (Instance != this) return;
         if (useDirectConnection)
         {
             SetUserID("User");
@@ -101,8 +103,8 @@ public class ChatManager : MonoBehaviour, IChatClientListener
 
     private void OnDisable() {
         // Disconnecting here raises OnDisconnected with client-logic cause, so no reconnect
-        // follows.
-        LeaveChatSystem();
+        // follows. A destroyed duplicate does not disconnect the shared client.
+        if (Instance == this) LeaveChatSystem();
     }
 
     // Public Methods
@@ -247,12 +249,11 @@ public class ChatManager : MonoBehaviour, IChatClientListener
         // Only a client-requested disconnect stops here; any other cause reconnects immediately
         // with no delay or retry limit.
         if (chatClient.DisconnectedCause == ChatDisconnectCause.DisconnectByClientLogic) {
-            // Invoked without a null check, so this throws if no message listener is registered.
-            OnChatMessageEvent.Invoke("DEBUG", "YOU", "Left the chat");
+            OnChatMessageEvent?.Invoke("DEBUG", "YOU", "Left the chat");
             return;
         }
 
-        OnChatMessageEvent.Invoke("DEBUG", "YOU", "Lost connection to the chat, reconnecting...");
+        OnChatMessageEvent?.Invoke("DEBUG", "YOU", "Lost connection to the chat, reconnecting...");
         JoinChatSystem();
     }
     public void OnConnected() {
@@ -318,14 +319,14 @@ public class ChatManager : MonoBehaviour, IChatClientListener
 
         // Presence changes are shown as ordinary messages in that channel, before the dedicated
         // join/leave event.
-        OnChatMessageEvent.Invoke(channel, user, "Connected");
+        OnChatMessageEvent?.Invoke(channel, user, "Connected");
         OnUserJoinLeaveChannel?.Invoke(true, channel, user);
     }
 
     public void OnUserUnsubscribed(string channel, string user) {
         if (debug) Debug.Log($"User {user} left {channel}\n");
 
-        OnChatMessageEvent.Invoke(channel, user, "Disconnected");
+        OnChatMessageEvent?.Invoke(channel, user, "Disconnected");
         OnUserJoinLeaveChannel?.Invoke(false, channel, user);
     }
 

@@ -76,7 +76,10 @@ public class ChatUI : UIBehaviour
     {
         if (isOpen)
         {
-            tabs[currentChannelIndex].ClearNotification();
+            if (currentChannelIndex >= 0 && currentChannelIndex < tabs.Count)
+            {
+                tabs[currentChannelIndex].ClearNotification();
+            }
             ChatAnimator.SetTrigger("Go");
             OpenCloseChat.onClick.RemoveAllListeners();
             OpenCloseChat.onClick.AddListener(() => { OnOpenCloseChat(false); });
@@ -250,6 +253,7 @@ public class ChatUI : UIBehaviour
         Destroy(tabs[targetTab].gameObject);
         tabs.RemoveAt(targetTab);
 
+        if (targetTab < currentChannelIndex) { currentChannelIndex--; return; }
         if (targetTab != currentChannelIndex) { return; }
 
         currentChannelIndex = targetTab > 0 ? targetTab - 1 : targetTab;

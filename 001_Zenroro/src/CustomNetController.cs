@@ -78,7 +78,8 @@ public class CustomNetController : Fusion.Behaviour, INetworkRunnerCallbacks
     private void OnDestroy()
     {
         Zenroro.SchoolMetaverse.StrutturaBase.SchoolEvents.OnLogout -= StopSharedClient;
-        _instance = null;
+        // A destroyed duplicate leaves the surviving instance in place.
+        if (_instance == this) _instance = null;
     }
 
 
@@ -91,9 +92,9 @@ public class CustomNetController : Fusion.Behaviour, INetworkRunnerCallbacks
         // Guard so repeated calls while connecting or connected do nothing.
         var JoinDisconnectedStates = new ConnectionPhase[] { ConnectionPhase.Disconnected, ConnectionPhase.Failed };
         if(!JoinDisconnectedStates.Contains(state)) { return; }
-        // Reuses the existing runner; callbacks are added again each time, so a reused runner may
-        // hold this object more than once.
-        if (Runner is null)
+        // A runner that has shut down (or never started a game) cannot be started again, so a new
+        // one is made.
+        if (Runner is null || !Runner.IsRunning)
         {
             Runner = Instantiate(runnerPrefab);
         }
@@ -117,6 +118,8 @@ public class CustomNetController : Fusion.Behaviour, INetworkRunnerCallbacks
         if (!res.Ok)
         {
             Debug.LogError("Failed To Join Lobby");
+            // Failed lets the next RunSharedClient through the state guard.
+            state = ConnectionPhase.Failed;
         }
         // Gives the chat a random five-character id if none was set before.
         if (string.IsNullOrWhiteSpace(StaticheFusion.id_userChat))
@@ -252,9 +255,10 @@ public class CustomNetController : Fusion.Behaviour, INetworkRunnerCallbacks
             {
                 Debug.Log($"<color=#F8F>Caught</color>\n", this);
             }
-            // After an exception the runner is dropped, yet execution continues below and sets
-            // Connected.
+            // After an exception the runner is dropped and the start counts as failed.
             Runner = null;
+            state = ConnectionPhase.Failed;
+            return;
         }
 
         state = ConnectionPhase.Connected;

@@ -2,7 +2,6 @@ using Fusion;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
-[RequireComponent(typeof(PlayerInput))]
 public class CustomPlayer : NetworkObject, ISpawned
 {
     [SerializeField]
@@ -15,7 +14,7 @@ public class CustomPlayer : NetworkObject, ISpawned
     /// </summary>
     private void OnValidate()
     {
-        // initialize the reference properly with the RequireComponent attribute
+        // initialize the references from the components the prefab holds
         body ??= GetComponent<Rigidbody>();
         input ??= GetComponent<PlayerInput>();
     }

@@ -62,8 +62,12 @@ public partial class CustomPlayerSpawner : SimulationBehaviour,IPlayerJoined, IP
             Debug.Log("<color=#8F8>Player Left:</color>\n"+player);
         }
 
-        // Every client gets this callback, so each one despawns the leaving player's registered
-        // object.
+        // Every client gets this callback, but only the leaving player's own client registered and
+        // owns its object (see PlayerJoined), so only it despawns it.
+        if (player != Runner.LocalPlayer)
+        {
+            return;
+        }
         Runner.Despawn(Runner.GetPlayerObject(player), false);
     }
 }

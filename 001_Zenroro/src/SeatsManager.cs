@@ -66,9 +66,9 @@ public class SeatsManager : MonoBehaviour
         }
 
         // Returns -1 when the seat in the trigger is null or not in the list, and then nothing
-        // happens.
+        // happens; nor does it for a seat hidden because another player took it.
         int localSeatIndex = seats.FindIndex(s => s == SeatInTrigger);
-        if (localSeatIndex >= 0)
+        if (localSeatIndex >= 0 && seats[localSeatIndex].gameObject.activeSelf)
         {
             TryToSit(localSeatIndex);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Aula;
 using ModelsViewer;
 using TMPro;
@@ -93,6 +94,16 @@ public class MediaTests
         Assert.True(!player.isPlaying && player.time == 0 && progress.value == 0);
     }
 
+    [Fact]
+    public void VideoLibraryWithAnEmptyAnswerOpensWithNoCards()
+    {
+        TestWorld.Start();
+        var urls = (Dictionary<string, string>)typeof(Links).GetField("_urls", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        urls["get-on-demand-videos"] = TestWorld.Server.BaseUrl + "status/204";
+        BuildLibrary(TestWorld.Add<VideoPlayer>("Player")).gameObject.SetActive(true);
+        Assert.True(EngineHost.RunUntil(() => _videos.activeSelf && !_loading.activeSelf));
+    }
+
     /// <summary>Points the on-demand runtime at a server (as the settings asset would).</summary>
     private static void Settings(string baseUrl)
     {
@@ -156,6 +167,18 @@ public class MediaTests
         Assert.Equal(new[] { "Schema del circuito", "Audio della lezione", "Video dell'esperimento", "Dispensa" },
             Items().Select(b => b.GetComponentInChildren<TMP_Text>().text));
         lock (requests) Assert.Equal(new[] { "GET /ondemand/ZNK3NV/1?token=local-database-token -> 200" }, requests);
+    }
+
+    [Fact]
+    public void LimReenabledWhileItsDownloadIsPendingLoadsAgain()
+    {
+        TestWorld.Start(loadLinks: false);
+        StaticSchoolData.id_scuola = "ZNK3NV";
+        Settings(TestWorld.Server.BaseUrl);
+        Lim lim = BuildLim();
+        lim.gameObject.SetActive(false);
+        lim.gameObject.SetActive(true);
+        Assert.True(EngineHost.RunUntil(() => Items().Length == 4));
     }
 
     [Fact]
@@ -259,5 +282,14 @@ public class MediaTests
         Quaternion turned = container.localRotation;
         EngineHost.RunFrames(5);
         Assert.Equal(turned, container.localRotation);
+
+        container.localRotation = Quaternion.Euler(0, 90, 0);
+        Mouse.current.leftButton.Press();
+        Mouse.current.delta.SetValue(new Vector2(0, 10));
+        EngineHost.RunFrames(5);
+        Assert.True(container.localRotation != Quaternion.Euler(0, 90, 0) && Vector3.Distance(container.forward, Vector3.right) < 1e-3f);
+        GameObject.Destroy(GameObject.Find("DropdownUI"));
+        EngineHost.RunFrames(1);
+        Assert.Null(EngineHost.GetField(ModelsManager.Singleton, "OnModelsDatabaseLoaded"));
     }
 }

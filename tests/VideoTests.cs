@@ -122,12 +122,18 @@ public class VideoTests
         TestWorld.Click(share);
         Assert.Equal(VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CAMERA_PRIMARY, local.GetComponent<VideoSurface>().SourceType);
         Assert.Equal("Share Screen", share.GetComponentInChildren<TMP_Text>().text);
+        Assert.True(local.localRotation == Quaternion.Euler(0, 0, 180));
 
         TestWorld.Click(Btn(master, "LeaveBtn"));
         Assert.True(peer.SawLeave);
         Assert.All(master.FaceContainer.GetComponentsInChildren<VideoSurface>(true), s => Assert.False(s.IsEnabled));
         Assert.True(master.ChannelNameView.activeSelf && !master.CallView.activeSelf);
         Assert.True(Btn(master, "JoinBtn").gameObject.activeSelf);
+
+        TestWorld.Click(master.EnterBtn);
+        TestWorld.Assert(EngineHost.RunUntil(() => master.CallView.activeSelf), "call view shown again");
+        TestWorld.Click(Btn(master, "JoinBtn"));
+        Assert.Equal((2, 2), (StaticheAgora.UserNumbers, master.FaceContainer.childCount));
     }
 
     [Fact]
@@ -141,6 +147,7 @@ public class VideoTests
         bool On(string preview) => master.FaceContainer.Find(preview).GetComponent<VideoSurface>().IsEnabled;
         Assert.False(On("42"));
         Assert.True(On("43") && On("LocalUser"));
+        Assert.Equal(2, StaticheAgora.UserNumbers);
     }
 
     // ---- streaming displays (AgoraController) ----
@@ -203,9 +210,17 @@ public class VideoTests
         peer.Engine.MuteLocalVideoStream(true);
         Assert.True(On(remote, "m_muteVideoIndicator") && On(remote, "m_muteVideoCover") && !remoteSurface.IsEnabled);
         Assert.False(On(local, "m_muteAudioIndicator") || On(local, "m_muteVideoIndicator") || On(local, "m_muteVideoCover"));
+        peer.Engine.MuteLocalAudioStream(false);
+        peer.Engine.MuteLocalVideoStream(false);
+        Assert.False(On(remote, "m_muteAudioIndicator") || On(remote, "m_muteVideoIndicator"));
         ((IRtcEngine)EngineHost.GetField(controller, "_engine")).StartScreenCaptureByDisplayId(1, null, null);
         Assert.Equal(VIDEO_SOURCE_TYPE.VIDEO_SOURCE_SCREEN_PRIMARY, localSurface.SourceType);
         Assert.Equal(VIDEO_SOURCE_TYPE.VIDEO_SOURCE_REMOTE, remoteSurface.SourceType);
+        var engine = (IRtcEngine)EngineHost.GetField(controller, "_engine");
+        engine.StopScreenCapture();
+        Assert.True(localSurface.IsEnabled && !On(local, "m_muteVideoCover") && !On(local, "m_muteVideoIndicator"));
+        ((IRtcEngineEventHandler)EngineHost.GetField(engine, "_handler")).OnError(110, "token {expired}");
+        Assert.Contains("[AGORA] Error: (110) token {expired}", EngineHost.Logs);
 
         TestWorld.Click(Btn(remote, "m_zoomButton"));
         Assert.Same(remote, AgoraUIHandler.FocusedDisplay);

@@ -61,7 +61,8 @@ namespace Agora.Rtc
     public enum REMOTE_AUDIO_STATE
     {
         REMOTE_AUDIO_STATE_STOPPED = 0,
-        REMOTE_AUDIO_STATE_STARTING = 1
+        REMOTE_AUDIO_STATE_STARTING = 1,
+        REMOTE_AUDIO_STATE_DECODING = 2
     }
 
     public enum REMOTE_AUDIO_STATE_REASON
@@ -73,7 +74,8 @@ namespace Agora.Rtc
     public enum REMOTE_VIDEO_STATE
     {
         REMOTE_VIDEO_STATE_STOPPED = 0,
-        REMOTE_VIDEO_STATE_STARTING = 1
+        REMOTE_VIDEO_STATE_STARTING = 1,
+        REMOTE_VIDEO_STATE_DECODING = 2
     }
 
     public enum REMOTE_VIDEO_STATE_REASON

@@ -130,11 +130,11 @@ namespace Agora.Rtc
             foreach (RtcEngine other in present)
             {
                 other._handler?.OnUserJoined(other._conn, _uid, 0);
-                SendAudio(other);
-                SendVideo(other);
+                SendAudio(other, true);
+                SendVideo(other, true);
                 _handler?.OnUserJoined(_conn, other._uid, 0);
-                other.SendAudio(this);
-                other.SendVideo(this);
+                other.SendAudio(this, true);
+                other.SendVideo(this, true);
             }
             return 0;
         }
@@ -273,19 +273,21 @@ namespace Agora.Rtc
             }
         }
 
-        private void SendAudio(RtcEngine to)
+        // A stream reaching a user who just met this one starts (STARTING); one resumed by an
+        // unmute goes straight to DECODING, as the SDK reports them.
+        private void SendAudio(RtcEngine to, bool first = false)
         {
             to._handler?.OnUserMuteAudio(to._conn, _uid, !_sendAudio);
             to._handler?.OnRemoteAudioStateChanged(to._conn, _uid,
-                _sendAudio ? REMOTE_AUDIO_STATE.REMOTE_AUDIO_STATE_STARTING : REMOTE_AUDIO_STATE.REMOTE_AUDIO_STATE_STOPPED,
+                !_sendAudio ? REMOTE_AUDIO_STATE.REMOTE_AUDIO_STATE_STOPPED : first ? REMOTE_AUDIO_STATE.REMOTE_AUDIO_STATE_STARTING : REMOTE_AUDIO_STATE.REMOTE_AUDIO_STATE_DECODING,
                 _sendAudio ? REMOTE_AUDIO_STATE_REASON.REMOTE_AUDIO_REASON_REMOTE_UNMUTED : REMOTE_AUDIO_STATE_REASON.REMOTE_AUDIO_REASON_REMOTE_MUTED, 0);
         }
 
-        private void SendVideo(RtcEngine to)
+        private void SendVideo(RtcEngine to, bool first = false)
         {
             to._handler?.OnUserMuteVideo(to._conn, _uid, !_sendVideo);
             to._handler?.OnRemoteVideoStateChanged(to._conn, _uid,
-                _sendVideo ? REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STARTING : REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STOPPED,
+                !_sendVideo ? REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STOPPED : first ? REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STARTING : REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING,
                 _sendVideo ? REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_REMOTE_UNMUTED : REMOTE_VIDEO_STATE_REASON.REMOTE_VIDEO_STATE_REASON_REMOTE_MUTED, 0);
         }
     }

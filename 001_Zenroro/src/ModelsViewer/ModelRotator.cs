@@ -30,6 +30,7 @@ namespace ModelsViewer
             m_mouseLeft.action.canceled += OnMouseDownInput;
 
             m_mouseMove.action.started += OnMouseMoveInput;
+            m_mouseMove.action.performed += OnMouseMoveInput;
             m_mouseMove.action.canceled += OnMouseMoveInput;
 
             m_mouseLeft.action.Enable();
@@ -41,8 +42,8 @@ namespace ModelsViewer
             if (!_dragging) return;
             // Speed scales pointer delta per second. For example, a delta of 10 at speed 6 and
             // 0.016 s per frame gives about 0.96 per frame.
-            transform.Rotate(-_dragInput.x * m_rotateSpeed * Time.deltaTime * _camera.up);
-            transform.Rotate(_dragInput.y * m_rotateSpeed * Time.deltaTime * _camera.right);
+            transform.Rotate(-_dragInput.x * m_rotateSpeed * Time.deltaTime * _camera.up, Space.World);
+            transform.Rotate(_dragInput.y * m_rotateSpeed * Time.deltaTime * _camera.right, Space.World);
         }
 
         private void OnDisable()
@@ -51,6 +52,7 @@ namespace ModelsViewer
             m_mouseLeft.action.canceled -= OnMouseDownInput;
 
             m_mouseMove.action.started -= OnMouseMoveInput;
+            m_mouseMove.action.performed -= OnMouseMoveInput;
             m_mouseMove.action.canceled -= OnMouseMoveInput;
 
             m_mouseLeft.action.Disable();

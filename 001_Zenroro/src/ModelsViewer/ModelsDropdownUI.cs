@@ -22,6 +22,12 @@ namespace ModelsViewer
             m_dropdown.onValueChanged.AddListener(OnModelChanged);
         }
 
+        // The manager outlives this object, so its handler goes with it.
+        protected override void OnDestroy()
+        {
+            ModelsManager.Singleton.OnModelsDatabaseLoaded -= SetValues;
+        }
+
         private void SetValues()
         {
             m_dropdown.options = ModelsManager.Singleton.ModelsDatabase.Select(m => new TMP_Dropdown.OptionData() { text = m.Key }).ToList();

@@ -87,9 +87,9 @@ namespace Zenroro.OnDemand.Runtime.Components
 			m_databaseUi.SetTarget(this);
 
 			// A load already in flight wins; repeated calls return here until it finishes and
-			// clears the token.
-			if (_token != null) return;
-			_token = new CancellationTokenSource();
+			// clears the token. A cancelled load does not count, so a re-enable starts over.
+			if (_token != null && !_token.IsCancellationRequested) return;
+			CancellationTokenSource token = _token = new CancellationTokenSource();
 
 			// The awaited download resumes after the await; a null result skips both notifications
 			// but still clears the token.
@@ -101,9 +101,10 @@ namespace Zenroro.OnDemand.Runtime.Components
 				OnDatabaseDownloaded?.Invoke(Collection);
 			}
 
-			// Clearing the token lets a later enable or manual call start a fresh download.
-			_token.Dispose();
-			_token = null;
+			// Clearing the token lets a later enable or manual call start a fresh download; the
+			// token of a newer load that replaced a cancelled one is left in place.
+			token.Dispose();
+			if (_token == token) _token = null;
 		}
 
 		protected virtual void OnStarted() { }

@@ -160,9 +160,17 @@ namespace Zenroro.SchoolMetaverse.AreaInsegnanti
                     string token = jsonResponse["token"].ToString();
                     _token = token;
                     Debug.Log("Generated Token");
-                    // The engine is built here, on every successful token fetch, so pressing Enter
-                    // again creates a new engine and adds the button listeners a second time.
-                    InitEngine();
+                    // The engine and the button listeners are made on the first successful token
+                    // fetch only; a later Enter (after a Leave) keeps them and shows the call view.
+                    if (RtcEngine == null)
+                    {
+                        InitEngine();
+                    }
+                    else
+                    {
+                        CallView.SetActive(true);
+                        ChannelNameView.SetActive(false);
+                    }
                 }
                 else
                 {
@@ -272,8 +280,8 @@ namespace Zenroro.SchoolMetaverse.AreaInsegnanti
             
 
             localRawImage.transform.SetParent(FaceContainer, false);
-            // The preview is turned 180 degrees so the video shows upright; SetupLocalVideo turns
-            // it another 180 degrees whenever it goes back to the camera.
+            // The preview is turned 180 degrees so the video shows upright; SetupLocalVideo sets
+            // the same half turn again whenever it goes back to the camera.
             localRawImage.transform.Rotate(0f, 0f, 180f);
 
             RtcEngine.EnableVideo();
@@ -307,7 +315,7 @@ namespace Zenroro.SchoolMetaverse.AreaInsegnanti
             }
             else
             {
-                localRawImage.transform.Rotate(0f, 0f, 180f);
+                localRawImage.transform.localRotation = Quaternion.Euler(0f, 0f, 180f);
                 localRawImage.GetComponent<VideoSurface>().SetForUser(0, "", VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CAMERA_PRIMARY);
             }
         }
@@ -356,15 +364,17 @@ namespace Zenroro.SchoolMetaverse.AreaInsegnanti
         public void Leave()
         {
            
-           // FaceContainer children are only disabled here, not destroyed, and the participant
-           // count is not lowered, so a later Join adds to the existing previews and count.
+           // FaceContainer children are disabled and destroyed and the participant count is
+           // reset, so a later Join starts from an empty grid.
            RtcEngine.LeaveChannel();
            RtcEngine.DisableVideo();
 
            foreach (Transform _child in FaceContainer)
            {
                _child.gameObject.GetComponent<VideoSurface>().SetEnable(false);
+               Destroy(_child.gameObject);
            }
+           StaticheAgora.UserNumbers = 0;
            CallView.SetActive(false);
            ChannelNameView.SetActive(true);
            JoinBtn.gameObject.SetActive(true);
@@ -466,7 +476,10 @@ namespace Zenroro.SchoolMetaverse.AreaInsegnanti
                 foreach (Transform _child in _videoSample.FaceContainer) { 
                     if (_child.name != uid.ToString()) continue;
                     _child.gameObject.GetComponent<VideoSurface>().SetEnable(false);
+                    Destroy(_child.gameObject);
                 }
+                StaticheAgora.UserNumbers -= 1;
+                _videoSample.ResizeViews(StaticheAgora.UserNumbers);
             }
 
             //Callback invocata quando un utente disabilita la propria web camera utilizzando il metodo

@@ -159,10 +159,11 @@ namespace Zenroro.Streaming.Runtime.UI
             CLog.Info(this, $"Screen share state changed to \"{isRecording}\" for {userId}\n", ColorId.Yellowish);
             if (userId != _userId) return;
             // Always rebinds to the local uid 0, so this only makes sense for the local display
-            // even though any matching id reaches it.
+            // even though any matching id reaches it. When the share stops, the camera feed shows
+            // again unless the camera is off (its indicator is on).
             _surface.SetForUser(0, "", isRecording ? VIDEO_SOURCE_TYPE.VIDEO_SOURCE_SCREEN_PRIMARY : VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CAMERA_PRIMARY);
-            m_muteVideoCover.SetActive(!isRecording);
-            _surface.SetEnable(isRecording);
+            m_muteVideoCover.SetActive(!isRecording && m_muteVideoIndicator.activeSelf);
+            _surface.SetEnable(isRecording || !m_muteVideoIndicator.activeSelf);
         }
     }
 }

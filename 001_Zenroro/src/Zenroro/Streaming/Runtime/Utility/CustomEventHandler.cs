@@ -24,7 +24,7 @@ namespace Zenroro.Streaming.Runtime.Utility
 
         public override void OnError(int err, string msg)
         {
-            CLog.Info($"[AGORA] Error: ({err}) {msg}", ColorId.Purple);
+            CLog.Info("[AGORA] Error: ({0}) {1}", ColorId.Purple, err, msg);
             OnErrorEvent?.Invoke(err, msg);
         }
 
@@ -78,12 +78,12 @@ namespace Zenroro.Streaming.Runtime.Utility
         public override void OnLocalVideoStateChanged(VIDEO_SOURCE_TYPE source, LOCAL_VIDEO_STREAM_STATE state, LOCAL_VIDEO_STREAM_ERROR errorCode)
         {
             CLog.Info($"[AGORA] Local Video State Changed\nSource: {source}\nRole: {state}", ColorId.Purple);
-            // Camera on/off comes from STOPPED and CAPTURING only; other states raise no camera
-            // event.
-            if (state == LOCAL_VIDEO_STREAM_STATE.LOCAL_VIDEO_STREAM_STATE_STOPPED) { OnCamStateChangeEvent?.Invoke(AgoraController.LocalUserId, false); }
-            else if (state == LOCAL_VIDEO_STREAM_STATE.LOCAL_VIDEO_STREAM_STATE_CAPTURING) { OnCamStateChangeEvent?.Invoke(AgoraController.LocalUserId, true); }
-            // Screen share is checked separately from the camera states, so a screen source that
-            // stops raises both a camera event and a screen share event.
+            // Camera on/off comes from the camera source's STOPPED and CAPTURING only; other states
+            // and sources raise no camera event.
+            if (source == VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CAMERA_PRIMARY && state == LOCAL_VIDEO_STREAM_STATE.LOCAL_VIDEO_STREAM_STATE_STOPPED) { OnCamStateChangeEvent?.Invoke(AgoraController.LocalUserId, false); }
+            else if (source == VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CAMERA_PRIMARY && state == LOCAL_VIDEO_STREAM_STATE.LOCAL_VIDEO_STREAM_STATE_CAPTURING) { OnCamStateChangeEvent?.Invoke(AgoraController.LocalUserId, true); }
+            // Screen share is checked separately from the camera states, so a screen source raises
+            // only the screen share event.
             if (source == VIDEO_SOURCE_TYPE.VIDEO_SOURCE_SCREEN_PRIMARY) // SCREEN_SHARING
             { OnScreenShareStateChangeEvent?.Invoke(AgoraController.LocalUserId, state == LOCAL_VIDEO_STREAM_STATE.LOCAL_VIDEO_STREAM_STATE_ENCODING); }
         }
@@ -91,19 +91,19 @@ namespace Zenroro.Streaming.Runtime.Utility
         public override void OnRemoteAudioStateChanged(RtcConnection connection, uint remoteUid, REMOTE_AUDIO_STATE state, REMOTE_AUDIO_STATE_REASON reason, int elapsed)
         {
             CLog.Info($"[AGORA] Remote Audio State Changed\nUid: {connection.localUid}\nRole: {state}", ColorId.Purple);
-            // Remote audio is treated as on from STARTING, not from a decoding state, so the
-            // indicator clears as soon as the stream begins.
+            // Remote audio is treated as on from STARTING (stream begins) and from DECODING (an
+            // unmute resumes it), so the indicator clears in both cases.
             if (state == REMOTE_AUDIO_STATE.REMOTE_AUDIO_STATE_STOPPED) { OnMicStateChangeEvent?.Invoke(remoteUid, false); return; };
-            if (state == REMOTE_AUDIO_STATE.REMOTE_AUDIO_STATE_STARTING) { OnMicStateChangeEvent?.Invoke(remoteUid, true); return; };
+            if (state == REMOTE_AUDIO_STATE.REMOTE_AUDIO_STATE_STARTING || state == REMOTE_AUDIO_STATE.REMOTE_AUDIO_STATE_DECODING) { OnMicStateChangeEvent?.Invoke(remoteUid, true); return; };
         }
 
         public override void OnRemoteVideoStateChanged(RtcConnection connection, uint remoteUid, REMOTE_VIDEO_STATE state, REMOTE_VIDEO_STATE_REASON reason, int elapsed)
         {
             CLog.Info($"[AGORA] Remote Video State Changed\nUid: {remoteUid}\nRole: {state}", ColorId.Purple);
             // Events carry remoteUid, so each display can match them against its own user id;
-            // other remote video states are ignored.
+            // STARTING and DECODING (after an unmute) mean on, other remote video states are ignored.
             if (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STOPPED) { OnCamStateChangeEvent?.Invoke(remoteUid, false); return; };
-            if (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STARTING) { OnCamStateChangeEvent?.Invoke(remoteUid, true); return; };
+            if (state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_STARTING || state == REMOTE_VIDEO_STATE.REMOTE_VIDEO_STATE_DECODING) { OnCamStateChangeEvent?.Invoke(remoteUid, true); return; };
         }
 
         public override void OnClientRoleChanged(RtcConnection connection, CLIENT_ROLE_TYPE oldRole, CLIENT_ROLE_TYPE newRole, ClientRoleOptions newRoleOptions)

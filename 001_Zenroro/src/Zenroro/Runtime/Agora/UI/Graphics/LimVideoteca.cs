@@ -136,7 +136,7 @@ namespace Zenroro.Runtime.Agora.UI.Graphics
             // On invalid JSON the loading panel is hidden and the video list stays hidden with no
             // cards.
             try {
-                data = JsonConvert.DeserializeObject<Videoteca>(json);
+                data = JsonConvert.DeserializeObject<Videoteca>(json) ?? new Videoteca();
             } catch {
                 Debug.LogWarning("Failed to configure the json...\n");
                 m_loadingPanel.SetActive(false);
@@ -144,8 +144,8 @@ namespace Zenroro.Runtime.Agora.UI.Graphics
             }
 
 
-            // A response without "ondemand" leaves the default empty list, so the panel opens with
-            // no cards.
+            // A response without "ondemand" (or an empty or null body) leaves the default empty
+            // list, so the panel opens with no cards.
             foreach (var video in data.OnDemand) {
                 var card = Instantiate(m_cardPrefab, m_cardsContainer);
                 card.SetVideo(video);

@@ -93,6 +93,8 @@ public class MovementTests
         TestWorld.Start(loadLinks: false);
         PlayerController player = StartPlayer();
         Animator anim = player.GetComponent<Animator>();
+        EngineHost.Build(() => TestWorld.Add<InputManager>("Second InputManager"));
+        Assert.Empty(EngineHost.Exceptions);
         Key("w", 1f);
         EngineHost.RunFor(1f);
         Assert.Equal(0.6f, anim.GetFloat("Speed"), 3);
@@ -140,6 +142,7 @@ public class MovementTests
                 volume.transform.position = new Vector3(x, 5, 0);
             }
         });
+        player.CreateEvent();
         void WalkAt(float x)
         {
             player.transform.position = new Vector3(x, player.transform.position.y, 0);
@@ -148,7 +151,7 @@ public class MovementTests
         }
         Key("w", 1f);
         WalkAt(0);
-        Assert.Equal(new[] { audio.FootstepGrass01, audio.FootstepGrass01 }, audio.StepsSource.PlayedClips);
+        Assert.Equal(new[] { audio.FootstepGrass01, audio.FootstepGrass02 }, audio.StepsSource.PlayedClips);
 
         WalkAt(10);
         Assert.Contains(audio.FootstepFloor01, audio.StepsSource.PlayedClips);
@@ -194,8 +197,7 @@ public class MovementTests
 
     private static void Touch(EventTrigger trigger, float x, float y, EventTriggerType what)
     {
-        Touchscreen.current.position.SetValue(new Vector2(x, y));
-        var data = new PointerEventData(EventSystem.current);
+        var data = new PointerEventData(EventSystem.current) { position = new Vector2(x, y) };
         if (what == EventTriggerType.PointerDown) trigger.OnPointerDown(data);
         else if (what == EventTriggerType.Drag) trigger.OnDrag(data);
         else trigger.OnPointerUp(data);
@@ -257,6 +259,32 @@ public class MovementTests
         Touchscreen.current.position.SetValue(new Vector2(300, 120));
         mover.GetMousePos();
         Assert.Equal(new Vector2(300, 120), ((RectTransform)mover.transform).anchoredPosition);
+        Touchscreen.current = null;
+        ((RectTransform)mover.transform).anchoredPosition = Vector2.zero;
+        Mouse.current.position.SetValue(new Vector2(200, 60));
+        mover.GetMousePos();
+        Assert.Equal(new Vector2(200, 60), ((RectTransform)mover.transform).anchoredPosition);
+    }
+
+    [Fact]
+    public void SticksFollowTheirOwnPointerWithOrWithoutATouchscreen()
+    {
+        TestWorld.Start(loadLinks: false);
+        foreach (bool touch in new[] { false, true })
+        {
+            // Without a touchscreen a mouse presses; with one, a first finger rests elsewhere.
+            Touchscreen.current = touch ? new Touchscreen() : null;
+            Touchscreen.current?.position.SetValue(new Vector2(900, 50));
+            var screen = Stick<JoyScreenUI>(out _, out _);
+            var stick = Stick<JoystickUI>(out _, out _);
+            foreach (var trigger in new[] { screen.GetComponent<EventTrigger>(), stick.GetComponent<EventTrigger>() })
+            {
+                Touch(trigger, 100, 100, EventTriggerType.PointerDown);
+                Touch(trigger, 100, 150, EventTriggerType.Drag);
+            }
+            Assert.Equal(new Vector2(0, 0.5f), screen.Value);
+            Assert.Equal(new Vector2(0, 0.5f), stick.Value);
+        }
     }
 
     [Fact]
@@ -367,10 +395,34 @@ public class MovementTests
         EngineHost.RunFrames(2);
         Assert.Equal(4f, Time.timeScale);
         Assert.True(running.isPlaying);
+        Key("w", 0f);
+        EngineHost.RunFrames(1);
+        Assert.False(running.isPlaying);
         Input.Release(KeyCode.Space);
         EngineHost.RunFrames(2);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(running.isPlaying);
+    }
+
+    [Fact]
+    public void NetworkedPlayerStepsAlternateAndASecondPlayerAddsNoEvents()
+    {
+        TestWorld.Start(loadLinks: false);
+        AudioManager audio = BuildAudio();
+        var walk = new AnimationClip { name = "Walk" };
+        var controller = new RuntimeAnimatorController("Boy");
+        controller.Clips.Add(walk);
+        PlayerControllerMultiplayer player = null;
+        for (int i = 0; i < 2; i++)
+        {
+            EngineHost.Build(() => player = TestWorld.Add<PlayerControllerMultiplayer>("Player"));
+            player.gameObject.AddComponent<Animator>().runtimeAnimatorController = controller;
+            player.SetupPlayer(null);
+        }
+        player.PlaySound();
+        player.PlaySound();
+        Assert.Equal(new[] { audio.FootstepGrass01, audio.FootstepGrass02 }, audio.StepsSource.PlayedClips);
+        Assert.Equal(2, walk.events.Length);
     }
 
     [Fact]

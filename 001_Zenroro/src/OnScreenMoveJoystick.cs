@@ -14,8 +14,8 @@ public class OnScreenMoveJoystick : MonoBehaviour
     //attach that eventtrigger to the joystick's parent
     public void GetMousePos()
     {
-        // Reads the primary touch position, so a touchscreen must be present.
-        Vector2 mousePos = Touchscreen.current.position.ReadValue();
+        // Reads the pointer used last, a touch or the mouse.
+        Vector2 mousePos = Pointer.current.position.ReadValue();
         myRectTransform.anchoredPosition = ScreenPointToAnchoredPosition(mousePos);
     }
 

@@ -30,6 +30,9 @@ namespace UnityEngine.InputSystem
 
     public class Pointer
     {
+        /// <summary>The pointer used last: here the touchscreen when there is one, else the mouse.</summary>
+        public static Pointer current => (Pointer)Touchscreen.current ?? Mouse.current;
+
         public Vector2Control position { get; }
         public Vector2Control delta { get; }
 

@@ -22,6 +22,7 @@ namespace DaltaNia.Scripts
 
         private void OnDestroy()
         {
+            playerControls?.Dispose();
             if (Instance != this)
             {
                 return;
@@ -31,7 +32,7 @@ namespace DaltaNia.Scripts
 
         public void OnEnable()
         {
-            playerControls.Enable();
+            playerControls?.Enable();
         }
 
         public void OnDisable()

@@ -50,6 +50,7 @@ namespace DaltaNia.Scripts
 
         private AudioClip step01;
         private AudioClip step02;
+        private AudioClip lastStep;
         private AudioSource audiorun;
 
         /// <summary>
@@ -182,9 +183,9 @@ namespace DaltaNia.Scripts
                 if (!audiorun)
                     audiorun = GameObject.Find("RunningAudio").GetComponent<AudioSource>();
 
-                // The running sound plays for any non-negative forward input, including standing
+                // The running sound plays only while there is forward input, not while standing
                 // still.
-                if (farForwardMovement >= 0)
+                if (farForwardMovement > 0)
                 {
                     if (!audiorun.isPlaying)
                     {
@@ -302,12 +303,13 @@ namespace DaltaNia.Scripts
         }
 
         /// <summary>
-        /// Adds footstep events to the clips at runtime; every run appends more events to the
-        /// shared clips, so calling this twice doubles the steps.
+        /// Adds footstep events to the clips at runtime; the clips are shared, so a run that finds
+        /// them already there (another player, a reloaded scene) adds nothing.
         /// </summary>
         public void CreateEvent()
         {
             anim = GetComponent<Animator>();
+            if (System.Array.Exists(anim.runtimeAnimatorController.animationClips, c => System.Array.Exists(c.events, e => e.functionName == "PlaySound" || e.functionName == "PlayRun"))) return;
             // The same two event objects are reused for every clip; AddEvent is given the values
             // as they stand at each call.
             var animEvent01 = new AnimationEvent();
@@ -423,9 +425,9 @@ namespace DaltaNia.Scripts
 
         public void PlaySound()
         {
-            // Alternates between the two clips by comparing them against the source's own clip,
-            // which PlayOneShot does not change.
-            var stepToPlay = AudioManager.Instance.StepsSource.clip == step01 ? step02 : step01;
+            // Alternates between the two clips by comparing them against the last step played,
+            // since PlayOneShot does not change the source's own clip.
+            var stepToPlay = lastStep = lastStep == step01 ? step02 : step01;
             AudioManager.Instance.StepsSource.PlayOneShot(stepToPlay);
         }
 
@@ -434,7 +436,7 @@ namespace DaltaNia.Scripts
             // Skips steps while the run animation blends in below speed 1.
             if (anim.GetFloat("Speed") < 1f) return;
 
-            var stepToPlay = AudioManager.Instance.StepsSource.clip == step01 ? step02 : step01;
+            var stepToPlay = lastStep = lastStep == step01 ? step02 : step01;
             AudioManager.Instance.StepsSource.PlayOneShot(stepToPlay);
         }
     }

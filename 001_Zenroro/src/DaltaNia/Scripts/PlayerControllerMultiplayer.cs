@@ -63,6 +63,7 @@ namespace DaltaNia.Scripts
         private int colliderCount = 0;
         private AudioClip step01;
         private AudioClip step02;
+        private AudioClip lastStep;
 
         [Networked(OnChanged = nameof(OnUriChanged)), Capacity(512), UnityEngine.SerializeField] ref NetworkString<_512> UriAvatar => ref MakeRef<NetworkString<_512>>();
 
@@ -279,7 +280,7 @@ namespace DaltaNia.Scripts
 
             if (ChatActivator.isCheating && Object.HasInputAuthority)
             {
-                if (movement >= 0f)
+                if (movement > 0f)
                 {
                     if (!audiorun.isPlaying)
                     {
@@ -371,6 +372,8 @@ namespace DaltaNia.Scripts
         public void CreateEvent(Animator animator)
         {
             anim = GetComponent<Animator>();
+            // The clips are shared: another player or a reloaded scene finds the events already there.
+            if (Array.Exists(anim.runtimeAnimatorController.animationClips, c => Array.Exists(c.events, e => e.functionName == "PlaySound" || e.functionName == "PlayRun"))) return;
             AnimationEvent on = new AnimationEvent();
             AnimationEvent to = new AnimationEvent();
 
@@ -474,7 +477,7 @@ namespace DaltaNia.Scripts
 
         public void PlaySound()
         {
-            AudioClip nextClip = AudioManager.Instance.StepsSource.clip == step01 ? step02 : step01;
+            AudioClip nextClip = lastStep = lastStep == step01 ? step02 : step01;
 
             if (!nextClip)
             {
@@ -490,7 +493,7 @@ namespace DaltaNia.Scripts
             if (anim.GetFloat(AnimProp_Speed) < 1f)
                 return;
 
-            AudioClip nextClip = AudioManager.Instance.StepsSource.clip == step01 ? step02 : step01;
+            AudioClip nextClip = lastStep = lastStep == step01 ? step02 : step01;
 
             AudioManager.Instance.StepsSource.PlayOneShot(nextClip);
         }

@@ -41,6 +41,7 @@ public class PlayerControls
 
     public void Enable() => asset.Enable();
     public void Disable() => asset.Disable();
+    public void Dispose() => UnityEngine.Object.Destroy(asset);
 
     public PlayerCamFixedActions PlayerCamFixed => new PlayerCamFixedActions(this);
 

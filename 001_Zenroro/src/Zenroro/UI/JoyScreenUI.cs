@@ -85,9 +85,8 @@ namespace Zenroro.UI
         /// <param name="eventArgs"></param>
         private void OnTouchStart(BaseEventData eventArgs)
         {
-            // The position is read from Touchscreen.current, not from the event, so a mouse-only
-            // device with no touchscreen throws here.
-            _joystick.position = _touchStartPos =Touchscreen.current.position.ReadValue();
+            // The position is read from the event's pointer, so a mouse works as well as any finger.
+            _joystick.position = _touchStartPos =((PointerEventData)eventArgs).position;
             m_joystick.color = m_activeColor;
             m_joystickPivot.transform.position = _touchStartPos;
             m_joystickPivot.gameObject.SetActive(true);
@@ -104,7 +103,7 @@ namespace Zenroro.UI
         /// <param name="eventArgs"></param>
         private void OnTouchMove(BaseEventData eventArgs)
         {
-            Vector2 _direction = Touchscreen.current.position.ReadValue() - _touchStartPos;
+            Vector2 _direction = ((PointerEventData)eventArgs).position - _touchStartPos;
             // The offset is clamped to m_maxRadius before the dead zone is applied, so Value never
             // exceeds length 1.
             _direction = Vector2.ClampMagnitude(_direction, m_maxRadius);

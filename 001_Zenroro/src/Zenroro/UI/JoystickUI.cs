@@ -71,9 +71,8 @@ namespace Zenroro.UI
         /// <param name="eventArgs"></param>
         private void OnTouchStart(BaseEventData eventArgs)
         {
-            // The touch position is read from Touchscreen.current, so a device without a
-            // touchscreen throws here.
-            _joystick.position = _touchStartPos = Touchscreen.current.position.ReadValue();
+            // The position is read from the event's pointer, so a mouse works as well as any finger.
+            _joystick.position = _touchStartPos = ((PointerEventData)eventArgs).position;
             m_joystick.color = m_activeColor;
             m_joystickPivot.transform.position = _touchStartPos;
             m_joystickPivot.gameObject.SetActive(true);
@@ -90,7 +89,7 @@ namespace Zenroro.UI
         /// <param name="eventArgs"></param>
         private void OnTouchMove(BaseEventData eventArgs)
         {
-            Vector2 _direction = Touchscreen.current.position.ReadValue() - _touchStartPos;
+            Vector2 _direction = ((PointerEventData)eventArgs).position - _touchStartPos;
             // Clamping comes before the dead-zone test, so the magnitude of Value stays between 0
             // and 1.
             _direction = Vector2.ClampMagnitude(_direction, m_maxRadius);

@@ -278,6 +278,55 @@ public class AvatarTests
         TestWorld.Click(_confirm);
         Assert.True(EngineHost.RunUntil(() => _loaded == 2));
         Assert.Single(Object.FindObjectsOfType<PlayerController>());
+        Assert.Single(player.GetComponentsInChildren<LODGroup>(true));
+    }
+
+    [Fact]
+    public void ACutsceneDestroyedBeforeTheSchoolLoadsStaysStill()
+    {
+        Build();
+        PlayableDirector director = null;
+        EngineHost.Build(() =>
+        {
+            var cutscene = TestWorld.Add<CutsceneManager>("Cutscene");
+            director = cutscene.gameObject.AddComponent<PlayableDirector>();
+            EngineHost.SetField(cutscene, "timeline", director);
+        });
+        Object.Destroy(director.gameObject);
+        EngineHost.RunFrames(1);
+        SchoolEvents.SchoolLoaded();
+        Assert.Equal(PlayState.Paused, director.state);
+    }
+
+    [Fact]
+    public void AFailedAvatarLoadFallsBackToThePlaceholderAndAGuestWithoutSchoolSpawnsAtTheSpawnPoint()
+    {
+        foreach (var (avatar, school) in new[] { ("000000000000000000000000", new School()), (Mario, null) })
+        {
+            Build("Guest", avatar);
+            SchoolListData.LoadedSchool = school;
+            SchoolEvents.SendLoginMessage(false);
+            Assert.True(EngineHost.RunUntil(() => MenuAvatar != null));
+            SchoolEvents.IsSchoolLoaded = true;
+            TestWorld.Click(_confirm);
+            Assert.True(EngineHost.RunUntil(() => _loaded == 1 && _loader.playerAvatar.transform.parent.gameObject.activeSelf));
+            Assert.Equal(school == null ? _spawn.position : new Vector3(0, 0, 30), _loader.playerAvatar.transform.parent.position);
+            Assert.Equal(school == null ? Mario : "Avatar Placeholder", _loader.playerAvatar.name);
+            Assert.True(_hud.activeSelf && !_baseLoading.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void MultiplayerLocalAvatarShowsItsLods()
+    {
+        Build("mario.rossi", Mario);
+        var player = new GameObject("FPS_Parent");
+        player.SetActive(false);
+        PlayerControllerMultiplayer.Local = player.AddComponent<PlayerControllerMultiplayer>();
+        _loader.LoadAvatarMultiplayerAsync(Mario, player);
+        Assert.True(EngineHost.RunUntil(() => _loaded == 1));
+        PlayerControllerMultiplayer.Local = null;
+        Assert.True(_loader.playerAvatar.GetComponent<LODGroup>().GetLODs().All(l => l.renderers[0].enabled));
     }
 
     [Fact]
@@ -302,5 +351,7 @@ public class AvatarTests
         Assert.Same(npc.femaleAnimatorController, animator.runtimeAnimatorController);
         Assert.False(animator.applyRootMotion);
         Assert.True(avatar.GetComponentInChildren<SkinnedMeshRenderer>().enabled);
+        npc.DestroyAvatars();
+        Assert.True(parent != null && parent.childCount == 0);
     }
 }

@@ -243,6 +243,16 @@ public class GuidanceTests : System.IDisposable
     }
 
     [Fact]
+    public void TotemCanvasShowsTheTitleItIsGiven()
+    {
+        TestWorld.Start();
+        GuidanceTotemManager manager = null;
+        EngineHost.Build(() => manager = TotemManager());
+        manager.ActivateTotemCanvas(true, "Open day", "text", "Orari");
+        Assert.Equal("Open day", Get<TMP_Text>(Object.FindObjectOfType<TotemUI>(), "m_title").text);
+    }
+
+    [Fact]
     public void LoggedInUserGetsTheTotemsOfTheirOwnSchool()
     {
         TestWorld.Start();

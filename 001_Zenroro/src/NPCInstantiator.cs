@@ -51,6 +51,7 @@ public class NPCInstantiator : MonoBehaviour {
 
             meshRenderer = avatar.GetComponentInChildren<SkinnedMeshRenderer>();
             meshRenderer.enabled = true;
+            meshRenderersList.Add(meshRenderer);
             loading = false;
         };
 
@@ -71,8 +72,8 @@ public class NPCInstantiator : MonoBehaviour {
     }
 
     /// <summary>
-    /// Destroys the root object of each tracked renderer. Entries that were already destroyed
-    /// compare as null and are skipped.
+    /// Destroys the avatar object holding each tracked renderer. Entries that were already
+    /// destroyed compare as null and are skipped.
     /// </summary>
     public void DestroyAvatars()
     {
@@ -80,7 +81,7 @@ public class NPCInstantiator : MonoBehaviour {
         {
             if (meshRenderer)
             {
-                DestroyImmediate(meshRenderer.gameObject.transform.root.gameObject);
+                DestroyImmediate(meshRenderer.GetComponentInParent<Animator>().gameObject);
             }
         }
         meshRenderersList.Clear();

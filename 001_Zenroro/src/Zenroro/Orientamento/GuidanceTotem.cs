@@ -113,6 +113,8 @@ namespace Zenroro.Orientamento
             {
                 Debug.LogError("Failed to download texture: " + texture.error);
             }
+
+            texture.Dispose();
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Zenroro.Orientamento
             // Clears old listeners first, because the canvas is reused across totems and OpenLink
             // would otherwise stack.
             m_linkButton.onClick.RemoveAllListeners();
+            m_title.text = title;
             switch (type)
             {
                 case "link":

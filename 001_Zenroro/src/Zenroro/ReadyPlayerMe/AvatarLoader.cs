@@ -374,10 +374,10 @@ namespace Zenroro.ReadyPlayerMe
                 Destroy(menuAvatar);
 
 
-            Transform spawnPoint = null;
+            Transform spawnPoint = playerSpawnPoint;
 
             // Logged-in users always use playerSpawnPoint. Guests use the guidance or internal
-            // point depending on Orientamento. A guest with no loaded school gets no spawn point.
+            // point depending on Orientamento. A guest with no loaded school keeps playerSpawnPoint.
             if(SchoolEvents.IsLoggedIn)
             {
                 spawnPoint = playerSpawnPoint;
@@ -466,14 +466,15 @@ namespace Zenroro.ReadyPlayerMe
             if (menuAvatar)
                 Destroy(menuAvatar);
             
-            // A placeholder left over from an earlier failure is removed, so the real avatar can
+            // The avatar or placeholder of an earlier load is removed, so the new avatar can
             // take the playerAvatar slot.
-            if (IsPlaceholder)
+            if (playerAvatar)
                 Destroy(playerAvatar);
             
             // The shared list is cleared here, before any loader starts, because HandleCompleted
             // appends to it.
             meshRenderersList.Clear();
+            bool failed = false;
 
             foreach (var avatar in avatarConfigs)
             {
@@ -485,18 +486,29 @@ namespace Zenroro.ReadyPlayerMe
                 };
                 
                 // The handlers are attached after LoadAvatar is called. The loop below then spins
-                // until HandleCompleted clears the flag, so only one download is ever in flight.
+                // until HandleCompleted or HandleFailed clears the flag, so only one download is
+                // ever in flight.
                 avatarLoader.LoadAvatar(_url);
                 avatarLoader.OnCompleted += HandleCompleted;
                 avatarLoader.OnFailed += HandleFailed;
                 
                 loading = true;
 
-                // HandleFailed does not clear loading, so a failed config keeps this loop yielding
-                // every frame.
                 while (loading)
                 {
                     await Task.Yield();
+                }
+
+                // After a failure the placeholder has taken over. With the school already loaded no
+                // arrival cutscene shows the player, so it is shown here.
+                if (failed)
+                {
+                    if (SchoolEvents.IsSchoolLoaded)
+                    {
+                        _player.SetActive(true);
+                        SetVisibleHUD(true);
+                    }
+                    return;
                 }
 
                 void HandleCompleted(object sender, CompletionEventArgs args)
@@ -598,6 +610,11 @@ namespace Zenroro.ReadyPlayerMe
 
             void HandleFailed(object sender, FailureEventArgs args)
             {
+                failed = true;
+                loading = false;
+                // A partly loaded avatar is dropped, so the placeholder takes its place.
+                Destroy(playerAvatar);
+                playerAvatar = null;
                 OnLoadFailed(_player, args);
             }
         }
@@ -610,9 +627,10 @@ namespace Zenroro.ReadyPlayerMe
         {
 
             bool loadingAvatar = false;
+            bool failed = false;
 
-            // This local list is never filled; the LOD meshes go into meshRenderersList, and no
-            // LODGroup is built on this path.
+            // This local list is never filled; the LOD meshes go into meshRenderersList, from which
+            // the LODGroup is built.
             List<SkinnedMeshRenderer> meshRenderers = new List<SkinnedMeshRenderer>();
             
             if (_player.GetComponent<PlayerControllerMultiplayer>() == PlayerControllerMultiplayer.Local)
@@ -652,6 +670,17 @@ namespace Zenroro.ReadyPlayerMe
                 while (loadingAvatar)
                 {
                     await Task.Yield();
+                }
+
+                // After a failure the placeholder has taken over; the player is shown as below.
+                if (failed)
+                {
+                    if (SchoolEvents.IsSchoolLoaded)
+                    {
+                        _player.SetActive(true);
+                        SetVisibleHUD(true);
+                    }
+                    return;
                 }
 
                 void HandleCompleted(object sender, CompletionEventArgs args)
@@ -718,6 +747,7 @@ namespace Zenroro.ReadyPlayerMe
 
             // The "Avatar-" prefix is added once, after every LOD config has finished.
             playerAvatar.name = "Avatar-" + playerAvatar.name;
+            PrepareLODGroup(playerAvatar, meshRenderersList);
             playerAvatar.SetActive(true);
 
             if (_player.GetComponent<PlayerControllerMultiplayer>() == PlayerControllerMultiplayer.Local)
@@ -741,6 +771,11 @@ namespace Zenroro.ReadyPlayerMe
 
             void HandleFailed(object sender, FailureEventArgs args)
             {
+                failed = true;
+                loadingAvatar = false;
+                // A partly loaded avatar is dropped, so the placeholder takes its place.
+                Destroy(playerAvatar);
+                playerAvatar = null;
                 OnLoadFailed(_player, args);
             }
         }
@@ -770,6 +805,10 @@ namespace Zenroro.ReadyPlayerMe
             {
                 await Task.Yield();
             }
+
+            // After a failure OnLoadFailed has given the remote player a placeholder.
+            if (!_remotePlayerAvatar)
+                return;
 
             void HandleCompleted(object sender, CompletionEventArgs args)
             {
@@ -803,8 +842,7 @@ namespace Zenroro.ReadyPlayerMe
                     animatorRef.runtimeAnimatorController = animator.runtimeAnimatorController;
                     animatorRef.applyRootMotion = true;
                     animatorRef.avatar = animator.avatar;
-                    // This sets the shared isAvatarLoaded flag, so a remote load also affects
-                    // OnLoadFailed for the local player.
+                    // This sets the shared isAvatarLoaded flag, also read for the local player.
                     isAvatarLoaded = true;
 
                     playerAvatarRef.SetActive(false);
@@ -823,6 +861,7 @@ namespace Zenroro.ReadyPlayerMe
             
             void HandleFailed(object sender, FailureEventArgs args)
             {
+                loadingAvatar = false;
                 OnLoadFailed(_remotePlayer, args);
             }
         }
@@ -865,13 +904,11 @@ namespace Zenroro.ReadyPlayerMe
         }
 
         /// <summary>
-        /// The placeholder is used only after isAvatarLoaded has been set by an earlier load;
-        /// otherwise the failure is ignored here.
+        /// Any failed load falls back to the placeholder, whether or not an avatar was loaded
+        /// before.
         /// </summary>
         private void OnLoadFailed(GameObject _player, FailureEventArgs _args)
         {
-            if (!isAvatarLoaded)
-                return;
             if (!avatarPlaceholder)
             {
                 Debug.Log("The avatar placeholder was not set!");

@@ -39,6 +39,12 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase
                 SchoolEvents.OnAvatarLoaded -= PlayCutscene;
         }
 
+        private void OnDestroy()
+        {
+            SchoolEvents.OnSchoolLoaded -= PlayCutscene;
+            SchoolEvents.OnAvatarLoaded -= PlayCutscene;
+        }
+
         /// <summary>
         /// Timeline signal receiver.
         /// </summary>

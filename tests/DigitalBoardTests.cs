@@ -177,6 +177,22 @@ public class DigitalBoardTests : IDisposable
         view.gameObject.SetActive(false);
         EngineHost.RunFrames(1);
         Assert.Equal(0, viewport.childCount);
+
+        UnityEngine.Object.Destroy(folder.GetComponent<FileDataLoader>());
+        EngineHost.RunFrames(1);
+        int logs = EngineHost.Logs.Count;
+        TestWorld.Click(folder);
+        Assert.Equal(logs, EngineHost.Logs.Count);
+    }
+
+    [Fact]
+    public void ALoadedDictionaryKeepsItsEditedExtensions()
+    {
+        var dictionary = ScriptableObject.CreateInstance<TypeExtensionDictionary>();
+        var edited = dictionary.typeExtensions.GetRange(0, 1);
+        EngineHost.SetField(dictionary, "<typeExtensions>k__BackingField", edited);
+        typeof(TypeExtensionDictionary).GetMethod("Awake", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(dictionary, null);
+        Assert.Same(edited, dictionary.typeExtensions);
     }
 
     [Fact]

@@ -197,6 +197,7 @@ public class InfoPointTests
         FullNewsUI full = GameObject.Find("Pannello").GetComponentInChildren<FullNewsUI>();
         Assert.Equal("Porte aperte per le famiglie dalle 9 alle 12.", full.fullText.text);
         TestWorld.Click(full.linkButtonFullNews);
+        TestWorld.Click(news[1].showFullNewsButton);
 
         TestWorld.Click(panel.openDocumentButton);
         DocumentItemUI[] docs = null;
@@ -224,6 +225,22 @@ public class InfoPointTests
         EngineHost.RunFrames(2);
         Assert.Null(Object.FindObjectOfType<NewsPanel>());
         Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void DocumentsOpenedBeforeTheNewsArriveShowAlone()
+    {
+        TestWorld.Start();
+        StaticSchoolData.id_scuola = "ZNK3NV";
+        Player().position = BuildNewsKiosk().transform.position;
+        NewsPanel panel = null;
+        Assert.True(EngineHost.RunUntil(() => (panel = Object.FindObjectOfType<NewsPanel>()) != null));
+        EngineHost.RunFrames(1);
+        TestWorld.Click(panel.openDocumentButton);
+        Assert.True(EngineHost.RunUntil(() => panel.newsPanel.transform.childCount > 0));
+        EngineHost.RunFor(0.2f);
+        Assert.Single(panel.newsPanel.GetComponentsInChildren<DocumentItemUI>());
+        Assert.Empty(panel.newsPanel.GetComponentsInChildren<NewsItemUI>());
     }
 
     private static RuntimeAnimatorController Controller(string name, AnimatorControllerParameterType type, params string[] states)
@@ -305,6 +322,18 @@ public class InfoPointTests
         Assert.True(ui.MainMenuAnimator.GetBool("go"));
         TestWorld.Click(ui.ShowNewsButton);
         Assert.False(ui.MainMenuAnimator.GetBool("go"));
+
+        InfoPoint other = null;
+        EngineHost.Build(() =>
+        {
+            other = Object.Instantiate(point);
+            other.VideoCam = TestWorld.Add<CinemachineVirtualCamera>("OtherCam");
+        });
+        point.transform.position = Away;
+        EngineHost.RunFrames(3);
+        TestWorld.Click(ui.LabelImageButton);
+        TestWorld.Click(ui.CloseInfoButtonImage);
+        Assert.False(point.VideoCam.gameObject.activeSelf || other.VideoCam.gameObject.activeSelf);
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -336,6 +365,29 @@ public class InfoPointTests
         Assert.Equal(8, listed.image1.sprite.texture.width);
         Assert.Equal("Own title", unlisted.infoPoint.labelText);
         Assert.Same(own, unlisted.image1.sprite);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void TotemsKeepTheirOwnContentWhenTheDownloadsFail()
+    {
+        TestWorld.Start();
+        EngineHost.WebHost += "gone/";
+        Sprite own = TestWorld.Sprite("own");
+        TotemController totem = null;
+        EngineHost.Build(() =>
+        {
+            totem = TestWorld.Add<TotemController>("Totem1");
+            totem.id = "1";
+            totem.image1 = TestWorld.Add<Image>("Image1", totem.transform);
+            totem.image2 = TestWorld.Add<Image>("Image2", totem.transform);
+            totem.image1.sprite = own;
+            totem.infoPoint = TestWorld.Add<InfoPoint>("InfoPoint", totem.transform);
+            TestWorld.Add<TotemInfoDownloader>("TotemInfoDownloader");
+        });
+        totem.SetupTotem(new TotemInfoDownloader.Totem { image = "https://content.example/gone.png" });
+        Assert.True(EngineHost.RunUntil(() => EngineHost.Logs.Count(l => l.Contains("404")) == 2 || EngineHost.Exceptions.Any()));
+        Assert.Same(own, totem.image1.sprite);
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -396,6 +448,23 @@ public class InfoPointTests
             EngineHost.RunFor(0.6f);
             Assert.Equal(90f, Angle(left), 1);
             Assert.Equal(-90f, Angle(right), 1);
+
+            // Leaving mid-swing closes the door after it opens; opening during a close waits for it.
+            Vector3 at = single.transform.position;
+            void Go(Vector3 to, float seconds) { player.position = to; EngineHost.RunFor(seconds); }
+            Go(Away, 0.6f);
+            Go(at, 0.04f);
+            TestWorld.Click(open);
+            Go(Away, 1.2f);
+            Assert.Equal(0f, Angle(door), 1);
+            Go(at, 0.04f);
+            TestWorld.Click(open);
+            Go(at, 0.6f);
+            Go(Away, 0.2f);
+            Go(at, 0.04f);
+            TestWorld.Click(open);
+            Go(at, 1.2f);
+            Assert.Equal(-90f, Angle(door), 1);
             Assert.Empty(EngineHost.Exceptions);
         }
         finally

@@ -12,14 +12,18 @@ public class FileDataLoader : MonoBehaviour {
 
     [SerializeField] private UIFileScrollView scrollView;
 
+    // Kept so OnDestroy removes the same listener that Start added.
+    private UnityEngine.Events.UnityAction loadListener;
+
     private void Start() {
         button = GetComponent<Button>();
-        button.onClick.AddListener(() => LoadFileData(remoteRelativePath));
+        loadListener = () => LoadFileData(remoteRelativePath);
+        button.onClick.AddListener(loadListener);
     }
 
     private void OnDestroy() {
         if (button != null) {
-            button.onClick.RemoveListener(() => LoadFileData(remoteRelativePath));
+            button.onClick.RemoveListener(loadListener);
         }
     }
 

@@ -47,6 +47,9 @@ public class InfoImageManager : MonoBehaviour
                 _tempInfoPoint = hit.transform.gameObject;
                 InfoPoint tempInfo = hit.transform.gameObject.GetComponent<InfoPoint>();
                 UIManager.Instance.LabelImageButton.transform.GetChild(2).GetComponent<TMP_Text>().text = tempInfo.labelText;
+                // The previous point's listeners go first, so one click opens only this point.
+                UIManager.Instance.LabelImageButton.onClick.RemoveAllListeners();
+                UIManager.Instance.CloseInfoButtonImage.onClick.RemoveAllListeners();
                 UIManager.Instance.LabelImageButton.onClick.AddListener(() => ShowInfos(tempInfo.VideoCam, tempInfo.labelText, tempInfo.labelDescription, tempInfo.RemovePP));
                 UIManager.Instance.CloseInfoButtonImage.onClick.AddListener(() => HideInfos());
                 UIManager.Instance.LabelImageButton.gameObject.SetActive(true);

@@ -38,6 +38,8 @@ public class NewsPanel : MonoBehaviour
 
     private JSONHandler.DataContainer currentData;
     private PanelState currentPanelState;
+    // The fetch still waiting for its reply; closing the view stops it, so it fills no other view.
+    private Coroutine dataRequest;
 
     /// <summary>
     /// The fetch in Start fills the list after the panel has been set to News below, because the
@@ -45,7 +47,7 @@ public class NewsPanel : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        StartCoroutine(GetJSONData(false));
+        dataRequest = StartCoroutine(GetJSONData(false));
         openNewsButton.interactable = false;
         openDocumentButton.interactable = true;
         openCalendarButton.interactable = true;
@@ -122,7 +124,7 @@ public class NewsPanel : MonoBehaviour
             openCalendarButton.interactable = true;
 
             // Every open fetches again, so the list always reflects the server at that moment.
-            StartCoroutine(GetJSONData(false));
+            dataRequest = StartCoroutine(GetJSONData(false));
             basePanel.SetActive(true);
             newsPanel.SetActive(true);
             currentPanelState = PanelState.News;
@@ -145,7 +147,7 @@ public class NewsPanel : MonoBehaviour
             openCalendarButton.interactable = true;
             openNewsButton.interactable = true;
 
-            StartCoroutine(GetJSONData(true));
+            dataRequest = StartCoroutine(GetJSONData(true));
             basePanel.SetActive(true);
             newsPanel.SetActive(true);
             currentPanelState = PanelState.Documents;
@@ -171,6 +173,7 @@ public class NewsPanel : MonoBehaviour
 
     public void CloseNews()
     {
+        if (dataRequest != null) StopCoroutine(dataRequest);
         DestroyContent(newsPanel);
         newsPanel.SetActive(false);
         basePanel.SetActive(false);
@@ -179,6 +182,7 @@ public class NewsPanel : MonoBehaviour
 
     public void CloseDocuments()
     {
+        if (dataRequest != null) StopCoroutine(dataRequest);
         DestroyContent(newsPanel);
         newsPanel.SetActive(false);
         basePanel.SetActive(false);
@@ -252,11 +256,10 @@ public class NewsPanel : MonoBehaviour
             Destroy(child.gameObject);
         }
 
-        // Trova e distrugge il pannello completo se esiste
-        GameObject fullNewsPanel = GameObject.Find("PannelloFullNews(Clone)");
-        if (fullNewsPanel != null)
+        // Trova e distrugge ogni pannello completo aperto
+        foreach (FullNewsUI fullNewsPanel in FindObjectsOfType<FullNewsUI>())
         {
-            Destroy(fullNewsPanel);
+            Destroy(fullNewsPanel.gameObject);
         }
     }
     //funzione chiusura pannello news

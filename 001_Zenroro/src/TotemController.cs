@@ -28,9 +28,8 @@ public class TotemController : MonoBehaviour
         {
             yield return imageRequest.SendWebRequest();
 
-            // Only connection errors are caught; any other result still reaches the texture cast
-            // below.
-            if (imageRequest.result == UnityWebRequest.Result.ConnectionError)
+            // Any failed request (connection, HTTP or undecodable image) keeps the current sprites.
+            if (imageRequest.result != UnityWebRequest.Result.Success)
             {
                 Debug.Log(imageRequest.error);
             }

@@ -37,8 +37,8 @@ public class TotemInfoDownloader : MonoBehaviour
         {
             yield return jsonRequest.SendWebRequest();
 
-            // Only connection errors are logged here; other results still go on to parsing.
-            if (jsonRequest.result == UnityWebRequest.Result.ConnectionError)
+            // Any failed request (connection, HTTP or data error) is logged and sets nothing up.
+            if (jsonRequest.result != UnityWebRequest.Result.Success)
             {
                 Debug.Log(jsonRequest.error);
             }
@@ -48,6 +48,12 @@ public class TotemInfoDownloader : MonoBehaviour
                 Debug.Log("Downloaded JSON: " + jsonResponse);
                 
                 TotemList totemList = JsonUtility.FromJson<TotemList>(jsonResponse);
+                // A reply without the "totem" array leaves every totem with its Inspector content.
+                if (totemList == null || totemList.totem == null)
+                {
+                    Debug.LogWarning("No totem list in the downloaded JSON");
+                    yield break;
+                }
                 foreach (Totem totem in totemList.totem)
                 {
                     Debug.Log("Totem ID: " + totem.id);

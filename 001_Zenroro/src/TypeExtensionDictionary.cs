@@ -6,7 +6,8 @@ public class TypeExtensionDictionary : ScriptableObject {
     [field: SerializeField] public List<TypeExtension> typeExtensions { get; private set; }
 
     private void Awake() {
-        InitializeDefault();
+        // Only a new asset gets the defaults; a loaded one keeps the list edited in the Inspector.
+        if (typeExtensions == null || typeExtensions.Count == 0) InitializeDefault();
     }
 
     private void InitializeDefault() {

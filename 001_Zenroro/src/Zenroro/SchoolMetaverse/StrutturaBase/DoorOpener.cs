@@ -18,6 +18,9 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase
         [SerializeField] private GameObject door;
         [SerializeField] private GameObject[] doubleDoor;
         private bool closed = true;
+        // The player is in the trigger; a swing under way makes the next one wait for its end.
+        private bool inside;
+        private bool moving;
 
         private void Start()
         {
@@ -32,6 +35,7 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase
 
             if (SchoolEvents.IsLoggedIn)
             {
+                inside = true;
                 // Clearing first stops OpenDoor from piling up on repeated entries.
                 openDoorButton.onClick.RemoveAllListeners();
                 openDoorButton.onClick.AddListener(OpenDoor);
@@ -44,9 +48,11 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase
 
             if (SchoolEvents.IsLoggedIn)
             {
+                inside = false;
                 openDoorButton.gameObject.SetActive(false);
-                // Closing happens only after an opening has fully finished.
-                if (!closed) CloseDoor();
+                // Closing happens only after an opening has fully finished; an opening still under
+                // way closes the door itself at its end.
+                if (!closed && !moving) CloseDoor();
             }
         }
 
@@ -69,6 +75,11 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase
             float t = 0;
 
             openDoorButton.gameObject.SetActive(false);
+
+            // A closing still under way ends first; a door already open turns no further.
+            while (moving) await Task.Yield();
+            if (!closed) return;
+            moving = true;
 
             if (!HasDoubleDoor) // se non ha la doppia porta
             {
@@ -113,13 +124,16 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase
                 }
             }
 
-            // Set only after the swing ends, so leaving mid-swing does not trigger a close.
+            // Set only after the swing ends; a player who left mid-swing gets the door closed now.
             closed = false;
+            moving = false;
+            if (!inside) CloseDoor();
         }
 
         private async void CloseDoor()
         {
             float t = 0;
+            moving = true;
 
             if (!HasDoubleDoor) // se non ha la doppia porta
             {
@@ -161,6 +175,7 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase
             }
 
             closed = true;
+            moving = false;
         }
     }
 }

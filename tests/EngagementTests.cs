@@ -258,4 +258,21 @@ public class EngagementTests
         Assert.Equal(sticker.localPosition.y, saved.y_pos, 4);
         Assert.NotEqual(-0.1f, saved.x_pos, 2);
     }
+
+    [Fact]
+    public void LeavingBeforeTheDataLoadsKeepsTheFileAndPendingCoinsEndTheDraw()
+    {
+        StartCampus(Data(1, new[] { 1 }, 3));
+        SaveOnLeaving();
+        EngineHost.RunFor(1.5f);
+        Assert.Empty(Coins());
+        Assert.Equal(Day(1), Saved().last_date);
+        Assert.True(Saved().tracked_coins[1].collected);
+
+        StartCampus(Data(1, new[] { 0, 1, 2 }, 3, 4));
+        Assert.True(EngineHost.RunUntil(() => Coins().Length == 2));
+        m_player.transform.position = Spot(3);
+        EngineHost.RunFor(5f);
+        Assert.Equal(4, Assert.Single(Coins()).index);
+    }
 }

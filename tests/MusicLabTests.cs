@@ -459,6 +459,32 @@ public class MusicLabTests
     }
 
     [Fact]
+    public void GuesserDragEndedInAPauseReturnsAndRestartHidesNext()
+    {
+        Fresh();
+        Guesser g = BuildGuesser(Msgs("ciao"), Msgs("salti"));
+        GameStateManager.StartGame();
+        Assert.True(EngineHost.RunUntil(() => g.Confirm.interactable));
+        ImageDrag piano = g.Instrument("Piano");
+        piano.OnBeginDrag(Pointer(piano.gameObject));
+        TestWorld.Click(g.Home);
+        piano.OnEndDrag(Pointer(piano.gameObject));
+        TestWorld.Click(g.Undo);
+        Assert.Same(g.ToChoose, piano.transform.parent);
+
+        for (int stage = 0; stage < 10; stage++)
+        {
+            Assert.True(EngineHost.RunUntil(() => g.Confirm.interactable));
+            Drag(g.Instrument("Piano"), g.Slot);
+            TestWorld.Click(g.Confirm);
+            TestWorld.Click(g.Next);
+            EngineHost.RunFrame();
+        }
+        TestWorld.Click(g.Restart);
+        Assert.True(g.Confirm.gameObject.activeSelf && !g.Next.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void FreeModeKeysPlayGlitterAndTilt()
     {
         Fresh();
@@ -576,5 +602,57 @@ public class MusicLabTests
         EngineHost.RunFrame();
         Assert.Equal("LAB_Musica", SceneManager.GetActiveScene().name);
         Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void ALowerLaterScoreKeepsTheRecordAndQuittingTheCountdownHidesItsEffects()
+    {
+        Fresh();
+        PlayerPrefs.SetInt("HighScore", 100);
+        Piano p = BuildPiano(Msgs("ciao"), Msgs("libero"));
+        p.Ui.SetScore(300);
+        TestWorld.Click(p.Challenge);
+        Shows(p.TutorialText, p.Continue, "ciao");
+        TestWorld.Click(p.Continue);
+        Assert.True(EngineHost.RunUntil(() => p.Timer.text == "3"));
+        p.Ui.SetScore(200);
+        Assert.Equal(300, PlayerPrefs.GetInt("HighScore"));
+        TestWorld.Click(p.Home);
+        TestWorld.Click(p.Confirm);
+        Assert.Null(GameObject.Find("Start VFX") ?? GameObject.Find("VFX"));
+    }
+
+    [Fact]
+    public void TutorialDuringAReplayedKeysReleaseLetsItRise()
+    {
+        Fresh();
+        Piano p = BuildPiano(Msgs("ciao"), Msgs("libero"));
+        TestWorld.Click(p.Challenge);
+        Shows(p.TutorialText, p.Continue, "ciao");
+        TestWorld.Click(p.Continue);
+        Assert.True(EngineHost.RunUntil(() => p.Player.enabled));
+        PianoTile key = p.HeardSince(0).Last();
+        Tap(key);
+        Assert.True(EngineHost.RunUntil(() => key.transform.eulerAngles.x > 2.7f));
+        EngineHost.RunFrame();
+        TestWorld.Click(p.Info);
+        TestWorld.Click(p.Confirm);
+        EngineHost.RunFor(0.5f);
+        Assert.Equal(0f, key.transform.eulerAngles.x, 2);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void FreeModeRefusedTwiceResumesTheFreeModeMessages()
+    {
+        Fresh();
+        Piano p = BuildPiano(Msgs("sfida"), Msgs("libero", "suona"));
+        Set(Object.FindObjectOfType<MemoryTutorialManager>(), "interruptedTutorialMessages", Msgs("salti", "ok"));
+        TestWorld.Click(p.Free);
+        Shows(p.TutorialText, p.Continue, "libero");
+        TestWorld.Click(p.Refuse);
+        Shows(p.TutorialText, p.Continue, "salti");
+        TestWorld.Click(p.Refuse);
+        Shows(p.TutorialText, p.Continue, "libero");
     }
 }

@@ -25,6 +25,10 @@ namespace Zenroro.SchoolMetaverse.Engagement
             // loading saved data.
             await new WaitForSeconds(1);
 
+            // Destroyed during the delay (e.g. by a scene change): nothing is loaded or spawned.
+            if (!this)
+                return;
+
             // The session start date is kept so a session crossing midnight still saves the day it
             // began.
             _logDate = CurrentDate();
@@ -38,8 +42,10 @@ namespace Zenroro.SchoolMetaverse.Engagement
         {
             CoinsCollector.AskPost -= PostDataLocal;
 
-            // Saves once more on teardown after unsubscribing.
-            PostDataLocal();
+            // Saves once more on teardown after unsubscribing, but only once Start has loaded the
+            // data; before that the empty defaults would overwrite the saved file.
+            if (_logDate != default)
+                PostDataLocal();
         }
 
         DateTime CurrentDate()
@@ -181,8 +187,8 @@ namespace Zenroro.SchoolMetaverse.Engagement
 
             for (int i = 0; i < value; i++)
             {
-                // Stops when every coin is collected or three are pending, otherwise the search
-                // below could never end.
+                // Stops when every coin is collected or spawned, or three are pending, otherwise
+                // the search below could never end.
                 if (CollectionIsFull() || stickerData.coins_to_collect.Count == 3)
                 {
                     break;
@@ -206,13 +212,14 @@ namespace Zenroro.SchoolMetaverse.Engagement
         }
 
         /// <summary>
-        /// True when every tracked coin is collected, including when the list is empty.
+        /// True when every tracked coin is collected or already spawned, including when the list
+        /// is empty.
         /// </summary>
         bool CollectionIsFull()
         {
             for (int i = 0; i < stickerData.tracked_coins.Count; i++)
             {
-                if (stickerData.tracked_coins[i].collected == false)
+                if (stickerData.tracked_coins[i].collected == false && stickerData.tracked_coins[i].spawned == false)
                     return false;
             }
 

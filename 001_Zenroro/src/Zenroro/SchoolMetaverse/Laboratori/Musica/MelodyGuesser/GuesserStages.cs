@@ -167,6 +167,10 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MelodyGuesser
 
             game.SetActive(true);
 
+            // A game that ended or was left after a confirm still shows the next-level button.
+            nextLevelButton.gameObject.SetActive(false);
+            confirmButton.gameObject.SetActive(true);
+
             SetupStage(stage);
         }
 

@@ -6,8 +6,8 @@ using Zenroro.SchoolMetaverse.Laboratori.Timescale;
 namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MelodyGuesser
 {
     /// <summary>
-    /// Draggable instrument image; every handler ignores input unless the lab game is Running or in
-    /// Tutorial.
+    /// Draggable instrument image; every handler but OnEndDrag ignores input unless the lab game is
+    /// Running or in Tutorial.
     /// </summary>
     public class ImageDrag : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDragHandler, IPointerEnterHandler,
         IPointerExitHandler
@@ -56,7 +56,9 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MelodyGuesser
 
         public void OnEndDrag(PointerEventData eventData)
         {
-            if (GameStateManager.GameTimeScale != GameStateManager.GameTS.Running && GameStateManager.GameTimeScale != GameStateManager.GameTS.Tutorial) return;
+            // Only a drag OnBeginDrag started (raycasts off) is ended, whatever the state is now, so
+            // a pause or stop during the drag never leaves the image on the root.
+            if (image.raycastTarget) return;
             guesserGame.PlayDrop();
             // By now ImageDrop.OnDrop may have replaced PreviousParent, so this either lands the
             // image in the new slot or sends it back.

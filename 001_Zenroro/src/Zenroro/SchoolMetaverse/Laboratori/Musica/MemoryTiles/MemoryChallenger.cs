@@ -95,8 +95,9 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MemoryTiles
 
         private void ClearNotesLists()
         {
-            notesToPlay.Clear();
-            tilesToPlay.Clear();
+            // New lists, so an animation still replaying the old ones never indexes an emptied list.
+            notesToPlay = new List<AudioClip>();
+            tilesToPlay = new List<PianoTile>();
         }
 
         /// <summary>

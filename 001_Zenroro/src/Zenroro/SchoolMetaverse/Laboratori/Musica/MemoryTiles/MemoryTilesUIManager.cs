@@ -249,6 +249,10 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MemoryTiles
             homeButton.gameObject.SetActive(false);
             infoButton.gameObject.SetActive(false);
             seeNotesToggle.gameObject.transform.parent.gameObject.SetActive(false);
+            // A countdown or round outcome cut short by the tutorial leaves its effects on.
+            vfxTexture.SetActive(false);
+            gameStartVFX.SetActive(false);
+            passedLevelVFX.SetActive(false);
         }
 
         private void EnterLaboratory()
@@ -309,6 +313,10 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MemoryTiles
             mainSubMenu.SetActive(false);
             correctOutcomeText.gameObject.SetActive(false);
             timerText.gameObject.SetActive(false);
+            // A countdown or round outcome cut short by the stop leaves its effects on.
+            vfxTexture.SetActive(false);
+            gameStartVFX.SetActive(false);
+            passedLevelVFX.SetActive(false);
             EnterMainMenu();
         }
 
@@ -379,11 +387,11 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MemoryTiles
             score += _score;
             userScoreText.text = $"PUNTEGGIO: {score}";
 
-            // The record is saved as soon as it is beaten, during play, but highScore itself is
-            // only reloaded by DisplayHighScore, so a later run still compares against the old
-            // value until then.
+            // The record is saved as soon as it is beaten, during play, and highScore follows it so
+            // a later run compares against the new record.
             if (score > highScore)
             {
+                highScore = score;
                 PlayerPrefs.SetInt("HighScore", score);
                 highScoreText.text = $"RECORD: {score}";
             }

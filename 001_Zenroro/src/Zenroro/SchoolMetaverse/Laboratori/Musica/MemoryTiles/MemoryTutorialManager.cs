@@ -183,7 +183,7 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MemoryTiles
             if (isTutorialOn)
                 DisplayMessage(interruptedTutorialMessages, refusedStage, false);
             else
-                DisplayMessage(tutorialMessages, tutorialStage);
+                DisplayMessage(MemoryTilesUIManager.IsChallengeActive ? tutorialMessages : freeModeMessages, tutorialStage);
         }
     }
 }

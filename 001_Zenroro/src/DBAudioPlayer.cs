@@ -11,8 +11,7 @@ public class DBAudioPlayer : MonoBehaviour, IFileReader {
 
     private void OnFileLoaded(UnityWebRequest downloadResponse) {
         FileLoader.Instance.fileLoaded -= OnFileLoaded;
-        var x = (DownloadHandlerAudioClip)downloadResponse.downloadHandler;
-        audioSource.clip = x.audioClip;
+        audioSource.clip = ((DownloadHandlerAudioClip)downloadResponse.downloadHandler).audioClip;
         audioSource.Play();
     }
 

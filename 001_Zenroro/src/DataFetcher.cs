@@ -24,9 +24,7 @@ public class DataFetcher : MonoBehaviour
             { "school_id", StaticSchoolData.id_scuola }
         };
        
-        var request = await CreateRequest.Request(url, urlArgs);
-
-        return request;
+        return await CreateRequest.Request(url, urlArgs);
     }
 
     /// <summary>

@@ -66,7 +66,6 @@ public class FileUploader : MonoBehaviour {
     }
 
     private bool IsValidExtension(string extension, out FileExtension extensionFromString) {
-        var isValid = System.Enum.TryParse(extension.TrimStart('.'), true, out extensionFromString);
-        return isValid;
+        return System.Enum.TryParse(extension.TrimStart('.'), true, out extensionFromString);
     }
 }

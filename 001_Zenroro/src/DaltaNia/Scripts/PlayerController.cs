@@ -198,9 +198,7 @@ namespace DaltaNia.Scripts
 
             // The x axis carries forward input and z the turn input, which the animator flags
             // below read back.
-            Vector3 Movement = new Vector3(farForwardMovement, 0, howMuchRotateWidth);
-
-            var movement = Movement;
+            var movement = new Vector3(farForwardMovement, 0, howMuchRotateWidth);
 
             // Only the forward input drives speed; the turn input is used for rotation alone. For
             // example 1 × 0.6 = 0.6, or 1.2 when sprinting.

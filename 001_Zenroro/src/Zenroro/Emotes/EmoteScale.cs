@@ -153,8 +153,7 @@ namespace Zenroro.Emotes
             // once instead.
             if (!isActiveAndEnabled)
             {
-                var position = isOpen ? openPosition : closePosition;
-                rectTransform.sizeDelta = position;
+                rectTransform.sizeDelta = isOpen ? openPosition : closePosition;
                 return;
             }
 

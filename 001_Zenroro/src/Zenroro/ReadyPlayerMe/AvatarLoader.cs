@@ -189,8 +189,7 @@ namespace Zenroro.ReadyPlayerMe
             {
                 // Replace swaps every "glb" in the string, not only the extension, so an id that
                 // contains "glb" is changed as well.
-                var newurl = url.Replace("glb", "png");
-                url = newurl;
+                url = url.Replace("glb", "png");
             }
             else
             {
@@ -329,8 +328,7 @@ namespace Zenroro.ReadyPlayerMe
             await DownloadAvatarPreview(StaticUserData.avatar);
             LoadingCanvasUI.Instance.UseBaseLoading(false);
             customizeAvatarButton.interactable = true;
-            GameObject avatarTemp = args.Avatar;
-            ApplyToMenuAvatar(avatarTemp);
+            ApplyToMenuAvatar(args.Avatar);
             
             
         }

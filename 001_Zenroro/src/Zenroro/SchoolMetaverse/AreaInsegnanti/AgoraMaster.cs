@@ -157,8 +157,7 @@ namespace Zenroro.SchoolMetaverse.AreaInsegnanti
                     JObject jsonResponse = JObject.Parse(request.downloadHandler.text);
                     // The server reply must be JSON with a "token" field; if the field is absent
                     // the indexer yields null and ToString throws, so the engine is never created.
-                    string token = jsonResponse["token"].ToString();
-                    _token = token;
+                    _token = jsonResponse["token"].ToString();
                     Debug.Log("Generated Token");
                     // The engine and the button listeners are made on the first successful token
                     // fetch only; a later Enter (after a Leave) keeps them and shows the call view.

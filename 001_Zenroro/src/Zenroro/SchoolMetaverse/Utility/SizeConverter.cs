@@ -14,14 +14,13 @@ namespace Zenroro.SchoolMetaverse.Utility
             // Units are decimal and the bytes are rounded after scaling, so "1.6 MB" gives
             // 1600000. Strings without KB, MB or GB give 0; the number is read with a dot
             // whatever the current culture.
-            float floatValue = size switch
+            return size switch
             {
                 string value when value.Contains("KB") => MathF.Round(float.Parse(size.Replace("KB", "").Trim(), CultureInfo.InvariantCulture) * 1000),
                 string value when value.Contains("MB") => MathF.Round(float.Parse(size.Replace("MB", "").Trim(), CultureInfo.InvariantCulture) * 1000000),
                 string value when value.Contains("GB") => MathF.Round(float.Parse(size.Replace("GB", "").Trim(), CultureInfo.InvariantCulture) * 1000000000),
                 _ => 0,
             };
-            return floatValue;
         }
         public static string ConvertToString(float size)
         {

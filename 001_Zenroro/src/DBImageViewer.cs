@@ -12,9 +12,9 @@ public class DBImageViewer : MonoBehaviour, IFileReader {
 
     private void OnFileLoaded(UnityWebRequest downloadResponse) {
         FileLoader.Instance.fileLoaded -= OnFileLoaded;
-        var x = ((DownloadHandlerTexture)downloadResponse.downloadHandler).texture;
-        screen.ResizeScreenRenderer(x.width, x.height);
-        screenRenderer.GetComponent<Renderer>().material.mainTexture = x;
+        var texture = ((DownloadHandlerTexture)downloadResponse.downloadHandler).texture;
+        screen.ResizeScreenRenderer(texture.width, texture.height);
+        screenRenderer.GetComponent<Renderer>().material.mainTexture = texture;
         screen.gameObject.SetActive(true);
     }
 

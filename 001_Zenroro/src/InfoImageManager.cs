@@ -81,7 +81,7 @@ public class InfoImageManager : MonoBehaviour
         }
     }
 
-    void ShowInfos(CinemachineVirtualCamera imageCam, string labelText, string labelDescription, bool activePP)
+    void ShowInfos(CinemachineVirtualCamera imageCam, string labelText, string labelDescription, bool removePP)
     {
         Debug.Log(imageCam.name);
         // Stops ShowLabel from running, so moving off the point cannot hide the open wall canvas.
@@ -92,7 +92,7 @@ public class InfoImageManager : MonoBehaviour
         UIManager.Instance.ImageWallCanvas.SetActive(true);
         // RemovePP true turns post-processing off on the main camera; HideInfos turns it back on
         // only when a camera was recorded.
-        if (activePP)
+        if (removePP)
         {
             _additionalCameraData.renderPostProcessing = false;
         }

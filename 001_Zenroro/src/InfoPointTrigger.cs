@@ -13,7 +13,7 @@ public class InfoPointTrigger : MonoBehaviour
     public UIUpdaterInfo uiUpdaterInfo; //this class will interact with the UI elements
     public Transform emptyObjectForAvatarTransform; //this coordinates are needed if we are using a RPM API
     private GameObject currentAvatar;
-    bool _flag;
+    bool _faqButtonsSpawned;
 
 
     public void SetInfoPointID(string id)
@@ -93,9 +93,9 @@ public class InfoPointTrigger : MonoBehaviour
             // The flag makes buttons spawn only on the first entry, so re-entering does not add a
             // second set. It is set before the await, so a quick re-entry during the fetch does
             // not fetch twice.
-            if (!_flag)
+            if (!_faqButtonsSpawned)
             {
-                _flag = true;
+                _faqButtonsSpawned = true;
                 string json = await dataFetcher.FetchData();
                 uiUpdaterInfo.UpdateUI(json, infoPointID);
             }

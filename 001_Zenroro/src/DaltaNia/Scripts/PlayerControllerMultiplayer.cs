@@ -276,7 +276,7 @@ namespace DaltaNia.Scripts
             }
 
             float movement = inputManager.GetFixedMovement();
-            float currentSensitivity = inputManager.GetFixedRotation();
+            float rotationInput = inputManager.GetFixedRotation();
 
             if (ChatActivator.isCheating && Object.HasInputAuthority)
             {
@@ -306,11 +306,11 @@ namespace DaltaNia.Scripts
 
             //Hashing su animator
             anim.SetFloat(AnimProp_Speed, inputMagnitude, 0.05f, Time.deltaTime);
-            anim.SetFloat(AnimProp_RotSpeed, currentSensitivity, 0.05f, Time.deltaTime);
+            anim.SetFloat(AnimProp_RotSpeed, rotationInput, 0.05f, Time.deltaTime);
             anim.SetBool(AnimProp_IsWalking, movement != 0.0f);
-            anim.SetBool(AnimProp_IsRotating, currentSensitivity != 0.0f);
+            anim.SetBool(AnimProp_IsRotating, rotationInput != 0.0f);
             //Hashing su animator
-            transform.Rotate(Vector3.down, currentSensitivity * 90 * Time.deltaTime * (1.5f - inputMagnitude * 0.5f));
+            transform.Rotate(Vector3.down, rotationInput * 90 * Time.deltaTime * (1.5f - inputMagnitude * 0.5f));
 
             controller.Move(playerVelocity * Time.deltaTime);
 
@@ -374,101 +374,101 @@ namespace DaltaNia.Scripts
             anim = GetComponent<Animator>();
             // The clips are shared: another player or a reloaded scene finds the events already there.
             if (Array.Exists(anim.runtimeAnimatorController.animationClips, c => Array.Exists(c.events, e => e.functionName == "PlaySound" || e.functionName == "PlayRun"))) return;
-            AnimationEvent on = new AnimationEvent();
-            AnimationEvent to = new AnimationEvent();
+            AnimationEvent animEvent01 = new AnimationEvent();
+            AnimationEvent animEvent02 = new AnimationEvent();
 
 
             foreach (var clip in anim.runtimeAnimatorController.animationClips)
             {
                 if (clip.name == "Walk")
                 {
-                    on.time = 0.25f;
-                    on.objectReferenceParameter = gameObject;
-                    on.functionName = "PlaySound";
-                    clip.AddEvent(on);
+                    animEvent01.time = 0.25f;
+                    animEvent01.objectReferenceParameter = gameObject;
+                    animEvent01.functionName = "PlaySound";
+                    clip.AddEvent(animEvent01);
 
-                    to.time = 0.75f;
-                    to.objectReferenceParameter = gameObject;
-                    to.functionName = "PlaySound";
-                    clip.AddEvent(to);
+                    animEvent02.time = 0.75f;
+                    animEvent02.objectReferenceParameter = gameObject;
+                    animEvent02.functionName = "PlaySound";
+                    clip.AddEvent(animEvent02);
                 }
 
                 if (clip.name == "Walk Back")
                 {
-                    on.time = 0.25f;
-                    on.objectReferenceParameter = gameObject;
-                    on.functionName = "PlaySound";
-                    clip.AddEvent(on);
+                    animEvent01.time = 0.25f;
+                    animEvent01.objectReferenceParameter = gameObject;
+                    animEvent01.functionName = "PlaySound";
+                    clip.AddEvent(animEvent01);
 
-                    to.time = 0.67f;
-                    to.objectReferenceParameter = gameObject;
-                    to.functionName = "PlaySound";
-                    clip.AddEvent(to);
+                    animEvent02.time = 0.67f;
+                    animEvent02.objectReferenceParameter = gameObject;
+                    animEvent02.functionName = "PlaySound";
+                    clip.AddEvent(animEvent02);
                 }
 
                 if (clip.name == "Running")
                 {
-                    on.time = 0.37f;
-                    on.objectReferenceParameter = gameObject;
-                    on.functionName = "PlayRun";
-                    clip.AddEvent(on);
+                    animEvent01.time = 0.37f;
+                    animEvent01.objectReferenceParameter = gameObject;
+                    animEvent01.functionName = "PlayRun";
+                    clip.AddEvent(animEvent01);
 
-                    to.time = 0.7f;
-                    to.objectReferenceParameter = gameObject;
-                    to.functionName = "PlayRun";
-                    clip.AddEvent(to);
+                    animEvent02.time = 0.7f;
+                    animEvent02.objectReferenceParameter = gameObject;
+                    animEvent02.functionName = "PlayRun";
+                    clip.AddEvent(animEvent02);
                 }
 
                 if (clip.name == "Right Turn")
                 {
-                    on.time = 0.42f;
-                    on.objectReferenceParameter = gameObject;
-                    on.functionName = "PlaySound";
-                    clip.AddEvent(on);
+                    animEvent01.time = 0.42f;
+                    animEvent01.objectReferenceParameter = gameObject;
+                    animEvent01.functionName = "PlaySound";
+                    clip.AddEvent(animEvent01);
 
-                    to.time = 0.92f;
-                    to.objectReferenceParameter = gameObject;
-                    to.functionName = "PlaySound";
-                    clip.AddEvent(to);
+                    animEvent02.time = 0.92f;
+                    animEvent02.objectReferenceParameter = gameObject;
+                    animEvent02.functionName = "PlaySound";
+                    clip.AddEvent(animEvent02);
                 }
 
                 if (clip.name == "Left Turn")
                 {
-                    on.time = 0.42f;
-                    on.objectReferenceParameter = gameObject;
-                    on.functionName = "PlaySound";
-                    clip.AddEvent(on);
+                    animEvent01.time = 0.42f;
+                    animEvent01.objectReferenceParameter = gameObject;
+                    animEvent01.functionName = "PlaySound";
+                    clip.AddEvent(animEvent01);
 
-                    to.time = 0.92f;
-                    to.objectReferenceParameter = gameObject;
-                    to.functionName = "PlaySound";
-                    clip.AddEvent(to);
+                    animEvent02.time = 0.92f;
+                    animEvent02.objectReferenceParameter = gameObject;
+                    animEvent02.functionName = "PlaySound";
+                    clip.AddEvent(animEvent02);
                 }
 
                 if (clip.name == "BoyRun")
                 {
-                    on.time = 0.33f;
-                    on.objectReferenceParameter = gameObject;
-                    on.functionName = "PlaySound";
-                    clip.AddEvent(on);
+                    animEvent01.time = 0.33f;
+                    animEvent01.objectReferenceParameter = gameObject;
+                    animEvent01.functionName = "PlaySound";
+                    clip.AddEvent(animEvent01);
 
-                    to.time = 0.83f;
-                    to.objectReferenceParameter = gameObject;
-                    to.functionName = "PlaySound";
-                    clip.AddEvent(to);
+                    animEvent02.time = 0.83f;
+                    animEvent02.objectReferenceParameter = gameObject;
+                    animEvent02.functionName = "PlaySound";
+                    clip.AddEvent(animEvent02);
                 }
 
                 if (clip.name == "BoyRightTurn" || clip.name == "BoyLeftTurn")
                 {
-                    on.time = 0.5f;
-                    on.objectReferenceParameter = gameObject;
-                    on.functionName = "PlaySound";
-                    clip.AddEvent(on);
+                    animEvent01.time = 0.5f;
+                    animEvent01.objectReferenceParameter = gameObject;
+                    animEvent01.functionName = "PlaySound";
+                    clip.AddEvent(animEvent01);
 
-                    to.time = 0.9f;
-                    to.objectReferenceParameter = gameObject;
-                    to.functionName = "PlaySound";
-                    clip.AddEvent(to);
+                    animEvent02.time = 0.9f;
+                    animEvent02.objectReferenceParameter = gameObject;
+                    animEvent02.functionName = "PlaySound";
+                    clip.AddEvent(animEvent02);
                 }
             }
 
@@ -562,9 +562,9 @@ namespace DaltaNia.Scripts
         }
 
         [Rpc(sources: RpcSources.InputAuthority, targets: RpcTargets.StateAuthority)]
-        public void RPC_SetBool(bool flag, RpcInfo info = default)
+        public void RPC_SetBool(bool placeholder, RpcInfo info = default)
         {
-            isPlaceholder = flag;
+            isPlaceholder = placeholder;
         }
 
 

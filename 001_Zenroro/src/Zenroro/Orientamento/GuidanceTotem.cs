@@ -96,25 +96,25 @@ namespace Zenroro.Orientamento
             _urlImage = totem.Url;
 
             string token = $"?token={UnityWebRequest.EscapeURL("IMAGE_TOKEN_PLACEHOLDER")}";
-            var texture = UnityWebRequestTexture.GetTexture(_urlImage + token);
+            var request = UnityWebRequestTexture.GetTexture(_urlImage + token);
 
             // Awaiting UnityWebRequestAsyncOperation requires an awaiter extension outside this
             // file.
-            await texture.SendWebRequest();
+            await request.SendWebRequest();
 
-            if (texture.result == UnityWebRequest.Result.Success)
+            if (request.result == UnityWebRequest.Result.Success)
             {
-                Texture2D texture2D = ((DownloadHandlerTexture)texture.downloadHandler).texture;
+                Texture2D texture2D = ((DownloadHandlerTexture)request.downloadHandler).texture;
                 // "_BaseMap" is the texture property name used by URP Lit materials. Accessing
                 // .material creates a per-renderer material instance.
                 m_screen.material.SetTexture("_BaseMap", texture2D);
             }
             else
             {
-                Debug.LogError("Failed to download texture: " + texture.error);
+                Debug.LogError("Failed to download texture: " + request.error);
             }
 
-            texture.Dispose();
+            request.Dispose();
         }
     }
 }

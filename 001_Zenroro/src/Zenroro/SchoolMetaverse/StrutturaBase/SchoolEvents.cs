@@ -70,9 +70,9 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase
         }
 
         /// <summary>
-        /// Clears the confirmed event, not the loaded event, dropping every subscriber.
+        /// Clears the confirmed event, dropping every subscriber.
         /// </summary>
-        public static void ClearAvatarLoadedEvent()
+        public static void ClearAvatarConfirmedEvent()
         {
             OnAvatarConfirmed = null;
         }

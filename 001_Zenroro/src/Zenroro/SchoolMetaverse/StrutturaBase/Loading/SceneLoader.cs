@@ -20,7 +20,7 @@ namespace Zenroro.SchoolMetaverse.StrutturaBase.Loading
         {
             SchoolEvents.OnBundleLoaded -= LoadMainMenu;
             SchoolEvents.OnLogin -= PrepareSceneToLoad;
-            SchoolEvents.ClearAvatarLoadedEvent();
+            SchoolEvents.ClearAvatarConfirmedEvent();
             SchoolEvents.OnLogout -= Logout;
         }
 

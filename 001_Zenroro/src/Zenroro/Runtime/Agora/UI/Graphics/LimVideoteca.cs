@@ -200,9 +200,9 @@ namespace Zenroro.Runtime.Agora.UI.Graphics
             m_videoPlayer.time = m_videoPlayer.length * progress;
         }
 
-        private void VolumeChanged(float progress)
+        private void VolumeChanged(float volume)
         {
-            m_videoPlayer.SetDirectAudioVolume(0, progress);
+            m_videoPlayer.SetDirectAudioVolume(0, volume);
         }
 
         private void OnPrepared(VideoPlayer source)

@@ -324,7 +324,7 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MelodyGuesser
             // Penalties are applied once per distinct wrong sprite, because the list holds no
             // duplicates. Each right pick adds 70 before any penalty. Example: two right and one
             // wrong gives 140 - 40 = 100.
-            foreach (var list in chosenInstrumentList)
+            foreach (var wrongSprite in chosenInstrumentList)
             {
                 SetScore(40, false);
             }

@@ -249,9 +249,9 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MelodyGuesser
             listenButton.interactable = false;
             confirmButton.interactable = false;
 
-            // Waits until the clip ends and the game time scale is zero. The loop also stops if
+            // Waits until the clip ends and the game is running. The loop also stops if
             // the audio source is destroyed, so a scene unload cannot leave it spinning.
-            while (audioSource && (audioSource.isPlaying || GameStateManager.GameTimeScale != 0))
+            while (audioSource && (audioSource.isPlaying || GameStateManager.GameTimeScale != GameStateManager.GameTS.Running))
             {
                 await Task.Yield();
             }

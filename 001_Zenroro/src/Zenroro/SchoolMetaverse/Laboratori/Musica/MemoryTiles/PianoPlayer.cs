@@ -50,8 +50,8 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MemoryTiles
 
         public async void TileDown(PianoTile tile)
         {
-            // Keys respond only at time scale 0 or in the tutorial.
-            if ((int)GameStateManager.GameTimeScale == 0 || GameStateManager.GameTimeScale == GameStateManager.GameTS.Tutorial)
+            // Keys respond only while the game runs or in the tutorial.
+            if (GameStateManager.GameTimeScale == GameStateManager.GameTS.Running || GameStateManager.GameTimeScale == GameStateManager.GameTS.Tutorial)
             {
                 pianoSource.PlayOneShot(keys[(int)tile.Note]);
                 PlayGlitter(tile);
@@ -87,7 +87,7 @@ namespace Zenroro.SchoolMetaverse.Laboratori.Musica.MemoryTiles
         public async void TileUp(PianoTile tile)
         {
             // IsGoingUp blocks a second rise on the same key while one is already running.
-            if (!tile.IsGoingUp && ((int)GameStateManager.GameTimeScale == 0 || GameStateManager.GameTimeScale ==
+            if (!tile.IsGoingUp && (GameStateManager.GameTimeScale == GameStateManager.GameTS.Running || GameStateManager.GameTimeScale ==
                     GameStateManager.GameTS.Tutorial))
             {
                 tile.IsGoingUp = true;

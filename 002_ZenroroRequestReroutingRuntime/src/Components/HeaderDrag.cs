@@ -19,19 +19,16 @@ namespace Zenroro.RequestRerouting.Runtime.Components
 
         public void OnPointerDown(PointerEventData eventData)
         {
-            var pos = (Vector3)eventData.position;
             // Storing the grab offset stops the window jumping its pivot onto the pointer when a
             // drag begins.
-            _dragOffset = pos - m_targetWindow.position;
+            _dragOffset = (Vector3)eventData.position - m_targetWindow.position;
         }
 
         public void OnDrag(PointerEventData eventData)
         {
             // Pointer position is in screen pixels, matching world position only on an overlay
             // canvas.
-            var newMousePos = (Vector3)eventData.position - _dragOffset;
-
-            m_targetWindow.position = newMousePos;
+            m_targetWindow.position = (Vector3)eventData.position - _dragOffset;
         }
     }
 }

@@ -82,7 +82,7 @@ namespace Zenroro.RequestRerouting.Runtime.Core
 
         private async Task RegenRequestAsync()
         {
-            // 1. wait for Request to have finished processing...
+            // Wait for Request to have finished processing...
             Request.Abort();
 
             while (!Request.isDone) await Task.Yield();
